@@ -5,6 +5,7 @@ using Gtk;
 using GtkSharp;
 using MySql.Data;
 using MySql.Data.MySqlClient;
+using Object = System.Object;
 
 namespace esofokles.Engine {
 

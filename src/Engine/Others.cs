@@ -26,4 +26,21 @@ namespace esofokles.Engine
         MySQL,
     }
 
+    /// <summary>
+    /// Term grade codes as stored in semestermarks.mark.
+    /// </summary>
+    public enum Mark
+    {
+        LevelOne = 1,
+        LevelTwo = 2,
+        LevelThree = 3,
+        LevelFour = 4,
+        LevelFive = 5,
+        LevelSix = 6,
+        Missing = -1,
+        Discharged = -2,
+        NoGrades = -3,
+        NotClassified = -4,
+    }
+
 }

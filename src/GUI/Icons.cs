@@ -3,6 +3,8 @@ using System.Reflection;
 using Gtk;
 using Gdk;
 using Glade;
+using Image = Gtk.Image;
+using Window = Gtk.Window;
 
 namespace esofokles.GUI {
     /// <summary>

@@ -38,7 +38,7 @@ namespace esofokles.GUI {
         /// already present next year are left out of the left list, and the Import button is hidden
         /// when nothing is left to carry over.
         /// </summary>
-        public ImportClassesDialog(Window parent, int SchoolYear) {
+        public ImportClassesDialog(Gtk.Window parent, int SchoolYear) {
             // Loading glade file
             Glade.XML gui = Glade.XML.FromAssembly("gui.glade", "ImportClassesDialog", null);
             // Autoconnect binds the [Widget] fields and the on_* handlers named in the glade file,

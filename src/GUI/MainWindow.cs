@@ -6,6 +6,7 @@ using Glade;
 using Mono.Unix;
 using esofokles.Widgets;
 using esofokles.Engine;
+using Settings = esofokles.Engine.Settings;
 
 namespace esofokles.GUI
 {
@@ -378,7 +379,7 @@ namespace esofokles.GUI
     }
 
     /// <summary>
-    /// Deleting a class also removes its students and their frequency, marks, remarks and
+    /// Deleting a class also removes its students and their attendance, marks, remarks and
     /// semester-mark rows. The class row is deleted first, then its students are looked up by class
     /// id.
     /// </summary>
@@ -419,7 +420,7 @@ namespace esofokles.GUI
           // dependent rows are removed before the student row itself.
           foreach (int del in list)
           {
-            DB.FastQuery(String.Format("DELETE FROM frequency WHERE student = {0};", del));
+            DB.FastQuery(String.Format("DELETE FROM attendance WHERE student = {0};", del));
             DB.FastQuery(String.Format("DELETE FROM marks WHERE student = {0};", del));
             DB.FastQuery(String.Format("DELETE FROM remarks WHERE student = {0};", del));
             DB.FastQuery(String.Format("DELETE FROM semestermarks WHERE student = {0};", del));

@@ -44,7 +44,7 @@ namespace esofokles.GUI {
         /// with a different number in that year. The student's current class appears in neither
         /// list.
         /// </summary>
-        public MoveStudentDialog(Window parent, string Name, int ClassID) {
+        public MoveStudentDialog(Gtk.Window parent, string Name, int ClassID) {
             // Loading glade file
             Glade.XML gui = Glade.XML.FromAssembly("gui.glade", "MoveStudentDialog", null);
             gui.Autoconnect(this);

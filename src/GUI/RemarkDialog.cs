@@ -24,7 +24,7 @@ namespace esofokles.GUI {
         /// Opens the dialog empty when New is true. Otherwise it loads the remark whose id is in
         /// column 2 of the given list row.
         /// </summary>
-        public RemarkDialog(Window parent, bool New, ListStore RemarksListStore, TreeIter RemarksListIter) {
+        public RemarkDialog(Gtk.Window parent, bool New, ListStore RemarksListStore, TreeIter RemarksListIter) {
             Glade.XML gui = Glade.XML.FromAssembly("gui.glade", "RemarkDialog", null);
             gui.Autoconnect(this);
             dialog = (Dialog)gui.GetWidget("RemarkDialog");

@@ -8,6 +8,7 @@ using Mono.Unix;
 using Gtk;
 using Glade;
 using esofokles.Engine;
+using Settings = esofokles.Engine.Settings;
 using esofokles.Widgets;
 
 namespace esofokles.GUI

@@ -9,6 +9,7 @@ using esofokles;
 using esofokles.Widgets;
 using esofokles.GUI;
 using esofokles.Engine;
+using Settings = esofokles.Engine.Settings;
 
 namespace esofokles.GUI
 {

@@ -28,7 +28,7 @@ namespace esofokles.GUI {
         /// Lists the subjects of class ClassID. Every change is written straight to the database
         /// and the list is then reloaded.
         /// </summary>
-        public SubjectsListDialog(Window parent, int ClassID) {
+        public SubjectsListDialog(Gtk.Window parent, int ClassID) {
             // Loading glade file
             gui = Glade.XML.FromAssembly("gui.glade", "SubjectsListDialog", null);
             gui.Autoconnect(this);

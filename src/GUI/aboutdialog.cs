@@ -23,6 +23,7 @@ namespace esofokles.GUI {
 			dialog.TransientFor = parent;
 
 			AboutDialogVBox.BorderWidth = 0;
+			VersionLabel.Text = Defines.Version;
 
 			Icons.AssignWindow(dialog);
 			Icons.AssignImage(Icons.CLOSE_BUTTON, "CloseBtnImg", xml);

@@ -2,6 +2,7 @@ using System;
 using Gtk;
 using Gdk;
 using GtkSharp;
+using Char = System.Char;
 
 namespace esofokles.Widgets {
 
