@@ -42,11 +42,15 @@ namespace esofokles.Tests
 
     public virtual void Dispose()
     {
+      Exception e = failure;
+      failure = null;
       foreach (Window w in Window.ListToplevels())
         w.Destroy();
       Flush();
       DB.Disconnect();
       Directory.Delete(Home, true);
+      if (e != null)
+        throw new Exception("answering a dialog failed", e);
     }
 
     public static void Flush()
@@ -90,18 +94,37 @@ namespace esofokles.Tests
       return d.ActionArea.Children.OfType<esofokles.Widgets.Button24>().First(b => b.Lbl.Text == text);
     }
 
+    /// <summary>An error raised while answering a dialog; the test fails with it.</summary>
+    static Exception failure;
+
     /// <summary>
-    /// Answers the next window of type T that shows up (a dialog's nested Run()) from a GLib
-    /// timeout: act fills and ends it. Where the act throws, the window is still ended.
+    /// Answers the next window of type T (named so in gui.glade, where a name is given) that shows
+    /// up, as a dialog's nested Run() does, from a GLib timeout: act fills and ends it.
     /// </summary>
-    public static void Answer<T>(Action<T> act) where T : Window
+    public static void Answer<T>(string name, Action<T> act) where T : Window
     {
+      int tries = 0;
       GLib.Timeout.Add(30, () =>
       {
-        T w = Window.ListToplevels().OfType<T>().LastOrDefault(x => x.Visible && x.Modal || x.Visible && x is Dialog);
+        T w = Window.ListToplevels().OfType<T>().LastOrDefault(x => x.Visible && (name == null || x.Name == name));
         if (w == null)
-          return true;
-        act(w);
+        {
+          if (++tries < 300)
+            return true;
+          failure = failure ?? new Exception("no window " + (name ?? typeof(T).Name) + " showed up");
+          return false;
+        }
+        try
+        {
+          act(w);
+        }
+        catch (Exception e)
+        {
+          failure = failure ?? e;
+          Dialog d = w as Dialog;
+          if (d != null)
+            d.Respond(ResponseType.DeleteEvent);
+        }
         return false;
       });
     }
@@ -110,7 +133,7 @@ namespace esofokles.Tests
     public static Func<string> AnswerMessage(ResponseType response)
     {
       string text = null;
-      Answer<MessageDialog>(d =>
+      Answer<MessageDialog>(null, d =>
       {
         text = AllLabels(d);
         d.Respond(response);
@@ -133,6 +156,61 @@ namespace esofokles.Tests
       object v = r.Read() ? r[0] : null;
       r.Close();
       return v;
+    }
+
+    /// <summary>A new main window with the login fields filled in.</summary>
+    public static GUI.MainWindow LoginPage(string password)
+    {
+      GUI.MainWindow mw = new GUI.MainWindow();
+      Get<Entry>(mw, "DBServer").Text = "localhost";
+      Get<Entry>(mw, "DBName").Text = TestDB;
+      Get<Entry>(mw, "DBUser").Text = "teacher";
+      Get<Entry>(mw, "DBPassword").Text = password;
+      return mw;
+    }
+
+    /// <summary>The main window after logging in with the right password.</summary>
+    public static GUI.MainWindow LoggedIn()
+    {
+      GUI.MainWindow mw = LoginPage("school");
+      Call(mw, "on_LoginBtn_clicked");
+      return mw;
+    }
+
+    /// <summary>Selects the row whose column holds the value, as a click on it would.</summary>
+    public static void Select(TreeView list, int column, object value)
+    {
+      TreeIter iter;
+      bool more = list.Model.GetIterFirst(out iter);
+      while (more && !value.Equals(list.Model.GetValue(iter, column)))
+        more = list.Model.IterNext(ref iter);
+      Assert.True(more, "no row with " + value);
+      list.Selection.SelectIter(iter);
+    }
+
+    public static int Rows(TreeView list)
+    {
+      return list.Model.IterNChildren();
+    }
+
+    public static int Count(string table, string where)
+    {
+      return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM " + table + " WHERE " + where + ";"));
+    }
+
+    public static int Class(int year, int number, string token, string educator = "")
+    {
+      return Insert($"INSERT INTO classes (year, number, token, description) VALUES ({year}, {number}, '{token}', '{educator}');");
+    }
+
+    public static int Student(int classId, string name, string surname, string pesel = "")
+    {
+      return Insert($"INSERT INTO students (class, name, surname, pesel, info) VALUES ({classId}, '{name}', '{surname}', '{pesel}', '');");
+    }
+
+    public static int Subject(int classId, string subject, int average = 1)
+    {
+      return Insert($"INSERT INTO subjects (class, subject, teacher, average) VALUES ({classId}, '{subject}', '', {average});");
     }
 
     public static int Insert(string sql)

@@ -10,25 +10,10 @@ namespace esofokles.Tests
 {
   public class MainWindowTests : GuiTest
   {
-    MainWindow Window(string password)
-    {
-      MainWindow mw = new MainWindow();
-      Get<Entry>(mw, "DBServer").Text = "localhost";
-      Get<Entry>(mw, "DBName").Text = TestDB;
-      Get<Entry>(mw, "DBUser").Text = "teacher";
-      Get<Entry>(mw, "DBPassword").Text = password;
-      return mw;
-    }
-
-    static int Rows(TreeView list)
-    {
-      return list.Model.IterNChildren();
-    }
-
     [Fact]
     public void WrongPasswordShowsTheErrorAndStaysOnTheLoginPage()
     {
-      MainWindow mw = Window("wrong");
+      MainWindow mw = LoginPage("wrong");
       Func<string> message = AnswerMessage(ResponseType.Close);
       Call(mw, "on_LoginBtn_clicked");
       Assert.Contains("Could not connect to the database", message());
@@ -42,7 +27,7 @@ namespace esofokles.Tests
       int year = Tools.CurrentSchoolYear();
       Insert($"INSERT INTO classes (year, number, token, description) VALUES ({year}, 2, 'a', 'Anna Nowak');");
       Insert($"INSERT INTO classes (year, number, token, description) VALUES ({year - 1}, 1, 'a', 'Anna Nowak');");
-      MainWindow mw = Window("school");
+      MainWindow mw = LoginPage("school");
       Call(mw, "on_LoginBtn_clicked");
 
       Assert.Equal(1, Get<Notebook>(mw, "MainNotebook").Page);
@@ -64,7 +49,7 @@ namespace esofokles.Tests
     [Fact]
     public void LogoutAndExitKeepTheFieldsAndTheFilterButNotThePassword()
     {
-      MainWindow mw = Window("school");
+      MainWindow mw = LoginPage("school");
       Get<Entry>(mw, "DBPort").Text = "3306";
       Call(mw, "on_LoginBtn_clicked");
       Get<CheckButton>(mw, "ShowOnlyCurrentSchoolYear").Active = false;

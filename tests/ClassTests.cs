@@ -1,0 +1,143 @@
+using System;
+using Gtk;
+using Xunit;
+using esofokles.Engine;
+using esofokles.GUI;
+
+namespace esofokles.Tests
+{
+  public class ClassTests : GuiTest
+  {
+    readonly int year = Tools.CurrentSchoolYear();
+
+    [Fact]
+    public void AddClassKeepsTheYearsOneApartAndOkNeedsAToken()
+    {
+      MainWindow mw = LoggedIn();
+      Answer<Dialog>("ClassDialog", d =>
+      {
+        Button ok = Action(d, "OK");
+        Assert.False(ok.Sensitive);
+        Assert.Equal(year, Find<SpinButton>(d, "SchoolYear").Value);
+        Find<SpinButton>(d, "ClassNumber").Value = 3;
+        Find<Entry>(d, "Token").Text = "c";
+        Assert.True(ok.Sensitive);
+        Find<SpinButton>(d, "SchoolYear2").Value = year + 5;
+        Assert.Equal(year + 4, Find<SpinButton>(d, "SchoolYear").Value);
+        Find<Entry>(d, "Description").Text = "Maria Wrona";
+        ok.Click();
+      });
+      Call(mw, "on_AddClass_clicked");
+
+      Assert.Equal(1, Count("classes", $"year = {year + 4} AND number = 3 AND token = 'c' AND description = 'Maria Wrona'"));
+      Assert.Equal(1, Count("autocompletion", $"type = {(int)Field.ClassesDescription} AND text = 'Maria Wrona'"));
+    }
+
+    [Fact]
+    public void AClassWithTheSameNumberTokenAndYearIsRefused()
+    {
+      Class(year, 3, "c");
+      MainWindow mw = LoggedIn();
+      string message = null;
+      Answer<Dialog>("ClassDialog", d =>
+      {
+        Find<SpinButton>(d, "ClassNumber").Value = 3;
+        Find<Entry>(d, "Token").Text = "c";
+        Func<string> error = AnswerMessage(ResponseType.Close);
+        Action(d, "OK").Click();
+        message = error();
+        Assert.True(d.Visible);
+        d.Respond(ResponseType.Cancel);
+      });
+      Call(mw, "on_AddClass_clicked");
+
+      Assert.Contains("Class with the same name already exists", message);
+      Assert.Equal(1, Count("classes", "1"));
+    }
+
+    [Fact]
+    public void OpenClassListsItsStudentsAndSavesTheChanges()
+    {
+      int id = Class(year, 1, "a", "Jan Kowalski");
+      Student(id, "Ola", "Nowak");
+      MainWindow mw = LoggedIn();
+      Select(Get<TreeView>(mw, "ClassesList"), 4, id);
+      Answer<Dialog>("ClassDialog", d =>
+      {
+        TreeView students = Find<TreeView>(d, "StudentsList");
+        Assert.Equal(1, Rows(students));
+        Select(students, 1, "Nowak");
+        Assert.Equal("Jan Kowalski", Find<Entry>(d, "Description").Text);
+        Find<Entry>(d, "Description").Text = "Ewa Lis";
+        Find<Entry>(d, "Token").Text = "b";
+        Action(d, "OK").Click();
+      });
+      Call(mw, "on_OpenClass_clicked");
+
+      Assert.Equal(1, Count("classes", $"id = {id} AND token = 'b' AND description = 'Ewa Lis' AND number = 1 AND year = {year}"));
+    }
+
+    [Fact]
+    public void RemoveClassRemovesItsStudentsAndEverythingKeyedToThem()
+    {
+      int id = Class(year, 1, "a", "Jan Kowalski");
+      int other = Class(year, 1, "b");
+      int[] students = { Student(id, "Ola", "Nowak"), Student(other, "Piotr", "Lis") };
+      foreach (int s in students)
+        DB.FastQuery($"INSERT INTO attendance (student, month, absence, lateness, loabsence) VALUES ({s}, 9, 2, 0, 1);" +
+                     $"INSERT INTO marks (student, semester, subject, mark, date, description) VALUES ({s}, 0, 0, '5', '', '');" +
+                     $"INSERT INTO remarks (student, positive, text) VALUES ({s}, 1, 'ok');" +
+                     $"INSERT INTO semestermarks (semester, student, subject, mark, description) VALUES (0, {s}, 0, 5, '');");
+      MainWindow mw = LoggedIn();
+      Select(Get<TreeView>(mw, "ClassesList"), 4, id);
+      Func<string> question = AnswerMessage(ResponseType.Yes);
+      Call(mw, "on_RemoveClass_clicked");
+
+      Assert.Contains("Jan Kowalski", question());
+      Assert.Equal(0, Count("classes", $"id = {id}"));
+      foreach (string table in new[] { "attendance", "marks", "remarks", "semestermarks" })
+      {
+        Assert.Equal(0, Count(table, $"student = {students[0]}"));
+        Assert.Equal(1, Count(table, $"student = {students[1]}"));
+      }
+      Assert.Equal(0, Count("students", $"id = {students[0]}"));
+      Assert.Equal(1, Rows(Get<TreeView>(mw, "ClassesList")));
+    }
+
+    [Fact]
+    public void ImportCopiesChosenClassesIntoTheCurrentYearOnce()
+    {
+      int first = Class(year - 1, 1, "a", "Jan Kowalski");
+      Subject(first, "Biology", 0);
+      Student(first, "Ola", "Nowak", "02270803628");
+      Class(year - 1, 2, "b");
+      Class(year, 3, "b");
+      MainWindow mw = LoggedIn();
+      Answer<Dialog>("ImportClassesDialog", d =>
+      {
+        TreeView previous = Find<TreeView>(d, "PreviousSchoolYear");
+        Assert.Equal(1, Rows(previous));
+        Select(previous, 0, "1 a");
+        Find<Button>(d, "RightBtn").Click();
+        Assert.Equal(1, Rows(Find<TreeView>(d, "CurrentSchoolYear")));
+        Action(d, "Import classes").Click();
+        Assert.Equal(2, Find<Notebook>(d, "Tabs").Page);
+        Action(d, "Finish").Click();
+      });
+      Call(mw, "on_ImportClassesBtn_clicked");
+
+      int copy = Convert.ToInt32(Scalar($"SELECT id FROM classes WHERE year = {year} AND number = 2 AND token = 'a' AND description = 'Jan Kowalski';"));
+      Assert.Equal(1, Count("subjects", $"class = {copy} AND subject = 'Biology' AND average = 0"));
+      Assert.Equal(1, Count("students", $"class = {copy} AND surname = 'Nowak' AND pesel = '02270803628'"));
+      Assert.Equal(1, Count("students", $"class = {first}"));
+
+      Answer<Dialog>("ImportClassesDialog", d =>
+      {
+        Assert.Equal(3, Find<Notebook>(d, "Tabs").Page);
+        d.Respond(ResponseType.Cancel);
+      });
+      Call(mw, "on_ImportClassesBtn_clicked");
+      Assert.Equal(4, Count("classes", "1"));
+    }
+  }
+}
