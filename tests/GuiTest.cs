@@ -141,7 +141,7 @@ namespace esofokles.Tests
       return () => text;
     }
 
-    static string AllLabels(Widget w)
+    public static string AllLabels(Widget w)
     {
       if (w is Label)
         return ((Label)w).Text + "\n";
@@ -175,6 +175,15 @@ namespace esofokles.Tests
       GUI.MainWindow mw = LoginPage("school");
       Call(mw, "on_LoginBtn_clicked");
       return mw;
+    }
+
+    /// <summary>Moves the keyboard focus to the widget, as a click into it would.</summary>
+    public static void Focus(Widget w)
+    {
+      ((Window)w.Toplevel).GdkWindow.Focus(0);
+      Flush();
+      w.GrabFocus();
+      Flush();
     }
 
     /// <summary>Selects the row whose column holds the value, as a click on it would.</summary>
