@@ -44,8 +44,10 @@ namespace esofokles.Tests
     {
       Exception e = failure;
       failure = null;
+      // GTK's own popups (tooltips, combo lists) belong to their widgets and go with them.
       foreach (Window w in Window.ListToplevels())
-        w.Destroy();
+        if (w.Type == WindowType.Toplevel)
+          w.Destroy();
       Flush();
       DB.Disconnect();
       Directory.Delete(Home, true);
@@ -175,6 +177,25 @@ namespace esofokles.Tests
       GUI.MainWindow mw = LoginPage("school");
       Call(mw, "on_LoginBtn_clicked");
       return mw;
+    }
+
+    /// <summary>
+    /// Puts a small "firefox" first on PATH that notes each address it is started with; the
+    /// function gives the addresses noted so far, waiting a little for the last one.
+    /// </summary>
+    public Func<int, string[]> Browser()
+    {
+      string dir = Path.Combine(Home, "bin"), log = Path.Combine(dir, "opened");
+      Directory.CreateDirectory(dir);
+      File.WriteAllText(Path.Combine(dir, "firefox"), "#!/bin/sh\necho \"$1\" >> '" + log + "'\n");
+      Mono.Unix.Native.Syscall.chmod(Path.Combine(dir, "firefox"), Mono.Unix.Native.FilePermissions.ALLPERMS);
+      Environment.SetEnvironmentVariable("PATH", dir + ":" + Environment.GetEnvironmentVariable("PATH"));
+      return count =>
+      {
+        for (int i = 0; i < 100 && (!File.Exists(log) || File.ReadAllLines(log).Length < count); i++)
+          System.Threading.Thread.Sleep(50);
+        return File.Exists(log) ? File.ReadAllLines(log) : new string[0];
+      };
     }
 
     /// <summary>Moves the keyboard focus to the widget, as a click into it would.</summary>

@@ -8,4 +8,4 @@ if ! dpkg -s $pkgs >/dev/null 2>&1; then
 fi
 bash tools/setup-db.sh gradebook_test
 dotnet build src/ESofokles.csproj
-xvfb-run -a dotnet test tests/ESofokles.Tests.csproj
+xvfb-run -a dotnet test tests/ESofokles.Tests.csproj --blame-hang-timeout 120s
