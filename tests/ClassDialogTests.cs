@@ -11,12 +11,12 @@ namespace esofokles.Tests
   {
     readonly int year = Tools.CurrentSchoolYear();
 
-    static void Marks(int student, int subject)
+    void Marks(int student, int subject)
     {
-      DB.FastQuery($"INSERT INTO marks (student, semester, subject, mark, date, description) VALUES ({student}, 0, {subject}, '4', '', '');" +
-                   $"INSERT INTO semestermarks (semester, student, subject, mark, description) VALUES (0, {student}, {subject}, 4, '');" +
-                   $"INSERT INTO remarks (student, positive, text) VALUES ({student}, 0, 'late');" +
-                   $"INSERT INTO attendance (student, month, absence, lateness, loabsence) VALUES ({student}, 10, 3, 1, 0);");
+      Exec("INSERT INTO marks (student, semester, subject, mark, date, description) VALUES (@0, 0, @1, @2, '', '');" +
+           "INSERT INTO semestermarks (semester, student, subject, mark, description) VALUES (0, @0, @1, 4, '');" +
+           "INSERT INTO remarks (student, positive, text) VALUES (@0, 0, @3);" +
+           "INSERT INTO attendance (student, month, absence, lateness, loabsence) VALUES (@0, 10, 3, 1, 0);", student, subject, "4", "late");
     }
 
     static void Subject(Dialog d, string name, string teacher, bool average)
@@ -64,23 +64,23 @@ namespace esofokles.Tests
           Action(m, "OK").Click();
         });
         Find<Button>(d, "ModifyBtn").Click();
-        int subject = Convert.ToInt32(Scalar($"SELECT id FROM subjects WHERE class = {id};"));
-        Assert.Equal(1, Count("subjects", $"id = {subject} AND subject = 'Chemistry' AND teacher = 'Anna Lis' AND average = 1"));
+        int subject = Convert.ToInt32(Scalar("SELECT id FROM subjects WHERE class = @0;", id));
+        Assert.Equal(1, Count("subjects", "id = @0 AND subject = @1 AND teacher = @2 AND average = 1", subject, "Chemistry", "Anna Lis"));
 
         Marks(student, subject);
         Select(list, 0, "Chemistry");
         AnswerMessage(ResponseType.Yes);
         Find<Button>(d, "RemoveBtn").Click();
         Assert.Equal(0, Rows(list));
-        Assert.Equal(0, Count("marks", $"subject = {subject}"));
-        Assert.Equal(0, Count("semestermarks", $"subject = {subject}"));
+        Assert.Equal(0, Count("marks", "subject = @0", subject));
+        Assert.Equal(0, Count("semestermarks", "subject = @0", subject));
         d.Respond(ResponseType.Ok);
       });
       Call(cd, "on_SubjectsListBtn_clicked");
 
       Assert.Contains("The same subject already exists", duplicate);
       Assert.Equal(0, Count("subjects", "1"));
-      Assert.Equal(1, Count("autocompletion", $"type = {(int)Field.SubjectsTeacher} AND text = 'Anna Lis'"));
+      Assert.Equal(1, Count("autocompletion", "type = @0 AND text = @1", (int)Field.SubjectsTeacher, "Anna Lis"));
     }
 
     [Fact]
@@ -99,10 +99,10 @@ namespace esofokles.Tests
       Assert.Equal(1, Rows(Get<TreeView>(cd, "StudentsList")));
       foreach (string table in new[] { "attendance", "marks", "remarks", "semestermarks" })
       {
-        Assert.Equal(0, Count(table, $"student = {gone}"));
-        Assert.Equal(1, Count(table, $"student = {kept}"));
+        Assert.Equal(0, Count(table, "student = @0", gone));
+        Assert.Equal(1, Count(table, "student = @0", kept));
       }
-      Assert.Equal(0, Count("students", $"id = {gone}"));
+      Assert.Equal(0, Count("students", "id = @0", gone));
     }
 
     void Move(ClassDialog cd, int student, Action<Dialog> answer)
@@ -132,12 +132,12 @@ namespace esofokles.Tests
         Find<CheckButton>(d, "ImportRemarks").Active = true;
         Find<Button>(d, "MoveBtn").Click();
       });
-      Assert.Equal(1, Count("students", $"id = {withMarks} AND class = {b}"));
-      Assert.Equal(1, Count("marks", $"student = {withMarks} AND subject = {physicsB}"));
-      Assert.Equal(1, Count("semestermarks", $"student = {withMarks} AND subject = {physicsB}"));
-      Assert.Equal(0, Count("marks", $"student = {withMarks} AND subject = {art}"));
-      Assert.Equal(2, Count("remarks", $"student = {withMarks}"));
-      Assert.Equal(0, Count("attendance", $"student = {withMarks}"));
+      Assert.Equal(1, Count("students", "id = @0 AND class = @1", withMarks, b));
+      Assert.Equal(1, Count("marks", "student = @0 AND subject = @1", withMarks, physicsB));
+      Assert.Equal(1, Count("semestermarks", "student = @0 AND subject = @1", withMarks, physicsB));
+      Assert.Equal(0, Count("marks", "student = @0 AND subject = @1", withMarks, art));
+      Assert.Equal(2, Count("remarks", "student = @0", withMarks));
+      Assert.Equal(0, Count("attendance", "student = @0", withMarks));
 
       Move(cd, without, d =>
       {
@@ -145,9 +145,9 @@ namespace esofokles.Tests
         Find<CheckButton>(d, "ImportRemarks").Active = false;
         Find<Button>(d, "MoveBtn").Click();
       });
-      Assert.Equal(1, Count("students", $"id = {without} AND class = {b}"));
+      Assert.Equal(1, Count("students", "id = @0 AND class = @1", without, b));
       foreach (string table in new[] { "marks", "semestermarks", "remarks", "attendance" })
-        Assert.Equal(0, Count(table, $"student = {without}"));
+        Assert.Equal(0, Count(table, "student = @0", without));
       Assert.Equal(0, Rows(Get<TreeView>(cd, "StudentsList")));
     }
 
@@ -164,8 +164,8 @@ namespace esofokles.Tests
         Assert.Equal("2 a", Find<ComboBox>(d, "OtherClassesList").ActiveText);
         Find<Button>(d, "MoveBtn").Click();
       });
-      Assert.Equal(0, Count("students", $"id = {student}"));
-      Assert.Equal(1, Count("students", $"class = {second} AND name = 'Ola' AND surname = 'Nowak' AND pesel = '02270803628'"));
+      Assert.Equal(0, Count("students", "id = @0", student));
+      Assert.Equal(1, Count("students", "class = @0 AND name = @1 AND surname = @2 AND pesel = @3", second, "Ola", "Nowak", "02270803628"));
 
       int alone = Class(year - 3, 1, "a");
       int other = Student(alone, "Piotr", "Lis");
@@ -176,7 +176,7 @@ namespace esofokles.Tests
         Assert.False(Find<Button>(d, "MoveBtn").Visible);
         d.Respond(ResponseType.Cancel);
       });
-      Assert.Equal(1, Count("students", $"id = {other} AND class = {alone}"));
+      Assert.Equal(1, Count("students", "id = @0 AND class = @1", other, alone));
     }
   }
 }

@@ -29,8 +29,8 @@ namespace esofokles.Tests
       });
       Call(mw, "on_AddClass_clicked");
 
-      Assert.Equal(1, Count("classes", $"year = {year + 4} AND number = 3 AND token = 'c' AND description = 'Maria Wrona'"));
-      Assert.Equal(1, Count("autocompletion", $"type = {(int)Field.ClassesDescription} AND text = 'Maria Wrona'"));
+      Assert.Equal(1, Count("classes", "year = @0 AND number = 3 AND token = @1 AND description = @2", year + 4, "c", "Maria Wrona"));
+      Assert.Equal(1, Count("autocompletion", "type = @0 AND text = @1", (int)Field.ClassesDescription, "Maria Wrona"));
     }
 
     [Fact]
@@ -74,7 +74,7 @@ namespace esofokles.Tests
       });
       Call(mw, "on_OpenClass_clicked");
 
-      Assert.Equal(1, Count("classes", $"id = {id} AND token = 'b' AND description = 'Ewa Lis' AND number = 1 AND year = {year}"));
+      Assert.Equal(1, Count("classes", "id = @0 AND token = @1 AND description = @2 AND number = 1 AND year = @3", id, "b", "Ewa Lis", year));
     }
 
     [Fact]
@@ -84,23 +84,23 @@ namespace esofokles.Tests
       int other = Class(year, 1, "b");
       int[] students = { Student(id, "Ola", "Nowak"), Student(other, "Piotr", "Lis") };
       foreach (int s in students)
-        DB.FastQuery($"INSERT INTO attendance (student, month, absence, lateness, loabsence) VALUES ({s}, 9, 2, 0, 1);" +
-                     $"INSERT INTO marks (student, semester, subject, mark, date, description) VALUES ({s}, 0, 0, '5', '', '');" +
-                     $"INSERT INTO remarks (student, positive, text) VALUES ({s}, 1, 'ok');" +
-                     $"INSERT INTO semestermarks (semester, student, subject, mark, description) VALUES (0, {s}, 0, 5, '');");
+        Exec("INSERT INTO attendance (student, month, absence, lateness, loabsence) VALUES (@0, 9, 2, 0, 1);" +
+             "INSERT INTO marks (student, semester, subject, mark, date, description) VALUES (@0, 0, 0, @1, '', '');" +
+             "INSERT INTO remarks (student, positive, text) VALUES (@0, 1, @2);" +
+             "INSERT INTO semestermarks (semester, student, subject, mark, description) VALUES (0, @0, 0, 5, '');", s, "5", "ok");
       MainWindow mw = LoggedIn();
       Select(Get<TreeView>(mw, "ClassesList"), 4, id);
       Func<string> question = AnswerMessage(ResponseType.Yes);
       Call(mw, "on_RemoveClass_clicked");
 
       Assert.Contains("Jan Kowalski", question());
-      Assert.Equal(0, Count("classes", $"id = {id}"));
+      Assert.Equal(0, Count("classes", "id = @0", id));
       foreach (string table in new[] { "attendance", "marks", "remarks", "semestermarks" })
       {
-        Assert.Equal(0, Count(table, $"student = {students[0]}"));
-        Assert.Equal(1, Count(table, $"student = {students[1]}"));
+        Assert.Equal(0, Count(table, "student = @0", students[0]));
+        Assert.Equal(1, Count(table, "student = @0", students[1]));
       }
-      Assert.Equal(0, Count("students", $"id = {students[0]}"));
+      Assert.Equal(0, Count("students", "id = @0", students[0]));
       Assert.Equal(1, Rows(Get<TreeView>(mw, "ClassesList")));
     }
 
@@ -126,10 +126,10 @@ namespace esofokles.Tests
       });
       Call(mw, "on_ImportClassesBtn_clicked");
 
-      int copy = Convert.ToInt32(Scalar($"SELECT id FROM classes WHERE year = {year} AND number = 2 AND token = 'a' AND description = 'Jan Kowalski';"));
-      Assert.Equal(1, Count("subjects", $"class = {copy} AND subject = 'Biology' AND average = 0"));
-      Assert.Equal(1, Count("students", $"class = {copy} AND surname = 'Nowak' AND pesel = '02270803628'"));
-      Assert.Equal(1, Count("students", $"class = {first}"));
+      int copy = Convert.ToInt32(Scalar("SELECT id FROM classes WHERE year = @0 AND number = 2 AND token = @1 AND description = @2;", year, "a", "Jan Kowalski"));
+      Assert.Equal(1, Count("subjects", "class = @0 AND subject = @1 AND average = 0", copy, "Biology"));
+      Assert.Equal(1, Count("students", "class = @0 AND surname = @1 AND pesel = @2", copy, "Nowak", "02270803628"));
+      Assert.Equal(1, Count("students", "class = @0", first));
 
       Answer<Dialog>("ImportClassesDialog", d =>
       {

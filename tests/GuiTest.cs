@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Gtk;
+using MySql.Data.MySqlClient;
 using Xunit;
 using esofokles.Engine;
 using Settings = esofokles.Engine.Settings;
@@ -21,6 +22,7 @@ namespace esofokles.Tests
     public const string TestDB = "gradebook_test";
     static bool started;
     protected readonly string Home;
+    readonly MySqlConnection connection;
 
     protected GuiTest()
     {
@@ -38,6 +40,8 @@ namespace esofokles.Tests
       DB.FastQuery("DELETE FROM classes; DELETE FROM students; DELETE FROM subjects; DELETE FROM marks;" +
                    "DELETE FROM semestermarks; DELETE FROM attendance; DELETE FROM remarks; DELETE FROM autocompletion;");
       Autocompletion.Init();
+      connection = new MySqlConnection("Server=localhost;Database=" + TestDB + ";UserID=teacher;Password=school;Pooling=false");
+      connection.Open();
     }
 
     public virtual void Dispose()
@@ -50,6 +54,7 @@ namespace esofokles.Tests
           w.Destroy();
       Flush();
       DB.Disconnect();
+      connection.Close();
       Directory.Delete(Home, true);
       if (e != null)
         throw new Exception("answering a dialog failed", e);
@@ -151,15 +156,6 @@ namespace esofokles.Tests
       return c == null ? "" : string.Concat(c.AllChildren.Cast<Widget>().Select(AllLabels));
     }
 
-    /// <summary>Runs SQL through the program's connection and gives the first column of the first row.</summary>
-    public static object Scalar(string sql)
-    {
-      System.Data.IDataReader r = DB.Query(sql);
-      object v = r.Read() ? r[0] : null;
-      r.Close();
-      return v;
-    }
-
     /// <summary>A new main window with the login fields filled in.</summary>
     public static GUI.MainWindow LoginPage(string password)
     {
@@ -223,30 +219,50 @@ namespace esofokles.Tests
       return list.Model.IterNChildren();
     }
 
-    public static int Count(string table, string where)
+    /// <summary>Runs SQL on the test's own connection, the values given as parameters @0, @1, ...</summary>
+    public MySqlCommand Command(string sql, object[] values)
     {
-      return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM " + table + " WHERE " + where + ";"));
+      MySqlCommand cmd = new MySqlCommand(sql, connection);
+      for (int i = 0; i < values.Length; i++)
+        cmd.Parameters.AddWithValue("@" + i, values[i]);
+      return cmd;
     }
 
-    public static int Class(int year, int number, string token, string educator = "")
+    public void Exec(string sql, params object[] values)
     {
-      return Insert($"INSERT INTO classes (year, number, token, description) VALUES ({year}, {number}, '{token}', '{educator}');");
+      Command(sql, values).ExecuteNonQuery();
     }
 
-    public static int Student(int classId, string name, string surname, string pesel = "")
+    public object Scalar(string sql, params object[] values)
     {
-      return Insert($"INSERT INTO students (class, name, surname, pesel, info) VALUES ({classId}, '{name}', '{surname}', '{pesel}', '');");
+      return Command(sql, values).ExecuteScalar();
     }
 
-    public static int Subject(int classId, string subject, int average = 1)
+    public int Insert(string sql, params object[] values)
     {
-      return Insert($"INSERT INTO subjects (class, subject, teacher, average) VALUES ({classId}, '{subject}', '', {average});");
+      MySqlCommand cmd = Command(sql, values);
+      cmd.ExecuteNonQuery();
+      return (int)cmd.LastInsertedId;
     }
 
-    public static int Insert(string sql)
+    public int Count(string table, string where, params object[] values)
     {
-      Assert.True(DB.FastQuery(sql));
-      return Convert.ToInt32(Scalar("SELECT LAST_INSERT_ID();"));
+      return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM " + table + " WHERE " + where + ";", values));
+    }
+
+    public int Class(int year, int number, string token, string educator = "")
+    {
+      return Insert("INSERT INTO classes (year, number, token, description) VALUES (@0, @1, @2, @3);", year, number, token, educator);
+    }
+
+    public int Student(int classId, string name, string surname, string pesel = "")
+    {
+      return Insert("INSERT INTO students (class, name, surname, pesel, info) VALUES (@0, @1, @2, @3, '');", classId, name, surname, pesel);
+    }
+
+    public int Subject(int classId, string subject, int average = 1)
+    {
+      return Insert("INSERT INTO subjects (class, subject, teacher, average) VALUES (@0, @1, '', @2);", classId, subject, average);
     }
   }
 }

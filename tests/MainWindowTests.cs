@@ -25,8 +25,8 @@ namespace esofokles.Tests
     public void LoginListsTheCurrentYearInBoldAndTheFilterShowsEveryYear()
     {
       int year = Tools.CurrentSchoolYear();
-      Insert($"INSERT INTO classes (year, number, token, description) VALUES ({year}, 2, 'a', 'Anna Nowak');");
-      Insert($"INSERT INTO classes (year, number, token, description) VALUES ({year - 1}, 1, 'a', 'Anna Nowak');");
+      Insert("INSERT INTO classes (year, number, token, description) VALUES (@0, 2, @1, @2);", year, "a", "Anna Nowak");
+      Insert("INSERT INTO classes (year, number, token, description) VALUES (@0, 1, @1, @2);", year - 1, "a", "Anna Nowak");
       MainWindow mw = LoginPage("school");
       Call(mw, "on_LoginBtn_clicked");
 

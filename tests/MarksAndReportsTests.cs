@@ -55,11 +55,11 @@ namespace esofokles.Tests
       });
       Call(cd, "on_AddMarksBtn_clicked");
 
-      string where = $"semester = 1 AND subject = {physics} AND description = 'test' AND date = '{DateTime.Today:dd-MM-yyyy}'";
-      Assert.Equal(1, Count("marks", $"student = {ola} AND mark = '5' AND " + where));
-      Assert.Equal(1, Count("marks", $"student = {ewa} AND mark = '3' AND " + where));
-      Assert.Equal(0, Count("marks", $"student = {jan}"));
-      Assert.Equal(1, Count("autocompletion", $"type = {(int)Field.MarksComment} AND text = 'test'"));
+      string where = "student = @0 AND mark = @1 AND semester = 1 AND subject = @2 AND description = @3 AND date = @4";
+      Assert.Equal(1, Count("marks", where, ola, "5", physics, "test", DateTime.Today.ToString("dd-MM-yyyy")));
+      Assert.Equal(1, Count("marks", where, ewa, "3", physics, "test", DateTime.Today.ToString("dd-MM-yyyy")));
+      Assert.Equal(0, Count("marks", "student = @0", jan));
+      Assert.Equal(1, Count("autocompletion", "type = @0 AND text = @1", (int)Field.MarksComment, "test"));
     }
 
     [Fact]
@@ -104,12 +104,12 @@ namespace esofokles.Tests
       int physics = Subject(id, "Physics"), art = Subject(id, "Art");
       int ola = Student(id, "Ola", "Nowak");
       Student(id, "Ewa", "Adamska");
-      DB.FastQuery($"INSERT INTO marks (student, semester, subject, mark, date, description) VALUES ({ola}, 0, {physics}, '5', '', ''), " +
-                   $"({ola}, 0, {physics}, '4', '', ''), ({ola}, 1, {physics}, '1', '', ''), ({ola}, 0, 0, '+', '', '');" +
-                   $"INSERT INTO semestermarks (semester, student, subject, mark, description) VALUES (0, {ola}, {physics}, 4, ''), " +
-                   $"(0, {ola}, {art}, -4, 'Draws <well>'), (0, {ola}, 0, 6, '');" +
-                   $"INSERT INTO attendance (student, month, absence, lateness, loabsence) VALUES ({ola}, 9, 6, 2, 5), ({ola}, 1, 1, 0, 0), ({ola}, 3, 9, 9, 9);" +
-                   $"INSERT INTO remarks (student, positive, text) VALUES ({ola}, 1, 'Helps'), ({ola}, 0, 'Late');");
+      Exec("INSERT INTO marks (student, semester, subject, mark, date, description) VALUES (@0, 0, @1, @2, '', ''), " +
+           "(@0, 0, @1, @3, '', ''), (@0, 1, @1, @4, '', ''), (@0, 0, 0, @5, '', '');" +
+           "INSERT INTO semestermarks (semester, student, subject, mark, description) VALUES (0, @0, @1, 4, ''), " +
+           "(0, @0, @6, -4, @7), (0, @0, 0, 6, '');" +
+           "INSERT INTO attendance (student, month, absence, lateness, loabsence) VALUES (@0, 9, 6, 2, 5), (@0, 1, 1, 0, 0), (@0, 3, 9, 9, 9);" +
+           "INSERT INTO remarks (student, positive, text) VALUES (@0, 1, @8), (@0, 0, @9);", ola, physics, "5", "4", "1", "+", art, "Draws <well>", "Helps", "Late");
       return id;
     }
 

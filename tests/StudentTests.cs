@@ -54,18 +54,18 @@ namespace esofokles.Tests
         Assert.Equal("Długa 1", Find<Entry>(d, "ParentsAddress").Text);
 
         Find<Notebook>(d, "MainNotebook").Page = 2;
-        Assert.Equal(1, Count("students", $"class = {id} AND pesel = '02270803624'"));
+        Assert.Equal(1, Count("students", "class = @0 AND pesel = @1", id, "02270803624"));
         Find<Entry>(d, "Telephone").Text = "123";
         ok.Click();
       });
       Call(cd, "on_AddStudentBtn_clicked");
 
       Assert.Contains("Student with the same PESEL number already exists", refused);
-      Assert.Equal(1, Count("students", $"class = {id} AND name = 'Ola' AND surname = 'Nowak' AND birthdate = '8-7-2002' " +
-                                        "AND birthplace = 'Kraków' AND parentsaddress = 'Długa 1' AND telephone = '123'"));
+      Assert.Equal(1, Count("students", "class = @0 AND name = @1 AND surname = @2 AND birthdate = @3 " +
+                            "AND birthplace = @4 AND parentsaddress = @5 AND telephone = @6", id, "Ola", "Nowak", "8-7-2002", "Kraków", "Długa 1", "123"));
       Assert.Equal(1, Rows(Get<TreeView>(cd, "StudentsList")));
-      Assert.Equal(1, Count("autocompletion", $"type = {(int)Field.StudentsName} AND text = 'Ola'"));
-      Assert.Equal(1, Count("autocompletion", $"type = {(int)Field.StudenstBirthplace} AND text = 'Kraków'"));
+      Assert.Equal(1, Count("autocompletion", "type = @0 AND text = @1", (int)Field.StudentsName, "Ola"));
+      Assert.Equal(1, Count("autocompletion", "type = @0 AND text = @1", (int)Field.StudenstBirthplace, "Kraków"));
     }
 
     /// <summary>Opens the student from the class dialog, as the Open button does, and answers it.</summary>
@@ -90,7 +90,7 @@ namespace esofokles.Tests
         Find<TextView>(d, "Info").Buffer.Text = "glasses";
         Action(d, "OK").Click();
       });
-      Assert.Equal(1, Count("students", $"id = {st} AND surname = 'Nowak-Lis' AND mother = 'Anna' AND info = 'glasses'"));
+      Assert.Equal(1, Count("students", "id = @0 AND surname = @1 AND mother = @2 AND info = @3", st, "Nowak-Lis", "Anna", "glasses"));
     }
 
     [Fact]
@@ -116,12 +116,12 @@ namespace esofokles.Tests
         mark.Text = "5";
         Find<Entry>(d, "Description").Text = "test";
         Find<Button>(d, "AddMarkBtn").Click();
-        Assert.Equal(1, Count("marks", $"student = {st} AND semester = 0 AND subject = {physics} AND mark = '5' AND description = 'test' AND date = '{DateTime.Today:dd-MM-yyyy}'"));
+        Assert.Equal(1, Count("marks", "student = @0 AND semester = 0 AND subject = @1 AND mark = @2 AND description = @3 AND date = @4", st, physics, "5", "test", DateTime.Today.ToString("dd-MM-yyyy")));
         Select(marks, 1, "5");
         Assert.Equal("Save", Find<Label>(d, "AddMarkBtnLbl").Text);
         mark.Text = "4+";
         Find<Button>(d, "AddMarkBtn").Click();
-        Assert.Equal(1, Count("marks", $"student = {st} AND mark = '4+'"));
+        Assert.Equal(1, Count("marks", "student = @0 AND mark = @1", st, "4+"));
         Assert.Equal("Add mark", Find<Label>(d, "AddMarkBtnLbl").Text);
         Select(marks, 1, "4+");
         Find<Button>(d, "RemoveMarkBtn").Click();
@@ -138,7 +138,7 @@ namespace esofokles.Tests
         Assert.Equal(1, grade.Active);
         grade.Active = 6;
         subjects.Active = 1;
-        Assert.Equal(1, Count("semestermarks", $"student = {st} AND semester = 0 AND subject = {physics} AND mark = 4"));
+        Assert.Equal(1, Count("semestermarks", "student = @0 AND semester = 0 AND subject = @1 AND mark = 4", st, physics));
         grade.Active = 1;
         Find<TextView>(d, "DescriptiveMarkText").Buffer.Text = "draws well";
         subjects.Active = 0;
@@ -152,9 +152,9 @@ namespace esofokles.Tests
         Assert.Equal(6, grade.Active);
         Action(d, "OK").Click();
       });
-      Assert.Equal(1, Count("semestermarks", $"student = {st} AND semester = 0 AND subject = {art} AND mark = -4 AND description = 'draws well'"));
-      Assert.Equal(1, Count("semestermarks", $"student = {st} AND semester = 0 AND subject = 0 AND mark = 6"));
-      Assert.Equal(1, Count("semestermarks", $"student = {st} AND semester = 0 AND subject = {physics} AND mark = 4"));
+      Assert.Equal(1, Count("semestermarks", "student = @0 AND semester = 0 AND subject = @1 AND mark = -4 AND description = @2", st, art, "draws well"));
+      Assert.Equal(1, Count("semestermarks", "student = @0 AND semester = 0 AND subject = 0 AND mark = 6", st));
+      Assert.Equal(1, Count("semestermarks", "student = @0 AND semester = 0 AND subject = @1 AND mark = 4", st, physics));
     }
 
     [Fact]
@@ -174,7 +174,7 @@ namespace esofokles.Tests
           subjects.Active = 2;
           grade.Active = codes[i, 0];
           subjects.Active = 1;
-          Assert.Equal(codes[i, 1], Convert.ToInt32(Scalar($"SELECT mark FROM semestermarks WHERE student = {st} AND subject = {physics};")));
+          Assert.Equal(codes[i, 1], Convert.ToInt32(Scalar("SELECT mark FROM semestermarks WHERE student = @0 AND subject = @1;", st, physics)));
           subjects.Active = 2;
           Assert.Equal(codes[i, 0], grade.Active);
         }
@@ -212,9 +212,9 @@ namespace esofokles.Tests
         absence.Value = 2;
         Action(d, "OK").Click();
       });
-      Assert.Equal(1, Count("attendance", $"student = {st} AND month = 9 AND absence = 6 AND lateness = 2 AND loabsence = 5"));
-      Assert.Equal(1, Count("attendance", $"student = {st} AND month = 1 AND absence = 4"));
-      Assert.Equal(1, Count("attendance", $"student = {st} AND month = 3 AND absence = 2"));
+      Assert.Equal(1, Count("attendance", "student = @0 AND month = 9 AND absence = 6 AND lateness = 2 AND loabsence = 5", st));
+      Assert.Equal(1, Count("attendance", "student = @0 AND month = 1 AND absence = 4", st));
+      Assert.Equal(1, Count("attendance", "student = @0 AND month = 3 AND absence = 2", st));
       Assert.False(Settings.GetBool("LatenessIsLOA"));
     }
 
@@ -234,7 +234,7 @@ namespace esofokles.Tests
           Find<Button>(r, "OkBtn").Click();
         });
         Find<Button>(d, "RemarksAddBtn").Click();
-        Assert.Equal(1, Count("remarks", $"student = {st} AND positive = 1 AND text = 'Helps others'"));
+        Assert.Equal(1, Count("remarks", "student = @0 AND positive = 1 AND text = @1", st, "Helps others"));
 
         Select(remarks, 1, "Helps others");
         Answer<Dialog>("RemarkDialog", r =>
@@ -248,7 +248,7 @@ namespace esofokles.Tests
         TreeIter iter;
         remarks.Selection.GetSelected(out iter);
         remarks.ActivateRow(remarks.Model.GetPath(iter), remarks.Columns[0]);
-        Assert.Equal(1, Count("remarks", $"student = {st} AND positive = 0 AND text = 'Late'"));
+        Assert.Equal(1, Count("remarks", "student = @0 AND positive = 0 AND text = @1", st, "Late"));
 
         Select(remarks, 1, "Late");
         AnswerMessage(ResponseType.Yes);
@@ -265,10 +265,10 @@ namespace esofokles.Tests
       int id = Class(year, 1, "a");
       int physics = Subject(id, "Physics"), chemistry = Subject(id, "Chemistry"), art = Subject(id, "Art", 0);
       int st = Student(id, "Ola", "Nowak", "02270803624");
-      DB.FastQuery($"INSERT INTO semestermarks (semester, student, subject, mark, description) VALUES (0, {st}, {physics}, 4, ''), " +
-                   $"(0, {st}, {chemistry}, 5, ''), (0, {st}, {art}, 6, ''), (1, {st}, {physics}, 1, ''), (0, {st}, 0, 6, '');" +
-                   $"INSERT INTO attendance (student, month, absence, lateness, loabsence) VALUES ({st}, 9, 6, 2, 5), ({st}, 1, 1, 0, 0), ({st}, 2, 3, 1, 0);" +
-                   $"INSERT INTO remarks (student, positive, text) VALUES ({st}, 1, 'a'), ({st}, 1, 'b'), ({st}, 0, 'c');");
+      Exec("INSERT INTO semestermarks (semester, student, subject, mark, description) VALUES (0, @0, @1, 4, ''), " +
+           "(0, @0, @2, 5, ''), (0, @0, @3, 6, ''), (1, @0, @1, 1, ''), (0, @0, 0, 6, '');" +
+           "INSERT INTO attendance (student, month, absence, lateness, loabsence) VALUES (@0, 9, 6, 2, 5), (@0, 1, 1, 0, 0), (@0, 2, 3, 1, 0);" +
+           "INSERT INTO remarks (student, positive, text) VALUES (@0, 1, @4), (@0, 1, @5), (@0, 0, @6);", st, physics, chemistry, art, "a", "b", "c");
       Open(id, st, d =>
       {
         Assert.Equal(0, Find<Notebook>(d, "MainNotebook").Page);
