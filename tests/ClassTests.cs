@@ -34,6 +34,50 @@ namespace esofokles.Tests
     }
 
     [Fact]
+    public void AddingAStudentToANewClassSavesTheClassFirstAndOkThenUpdatesIt()
+    {
+      MainWindow mw = LoggedIn();
+      Answer<Dialog>("ClassDialog", d =>
+      {
+        Find<Entry>(d, "Token").Text = "d";
+        Answer<Dialog>("StudentDialog", s =>
+        {
+          Find<Entry>(s, "Name").Text = "Ola";
+          Find<Entry>(s, "Surname").Text = "Nowak";
+          Find<Entry>(s, "Pesel").Text = "02270803624";
+          Action(s, "OK").Click();
+        });
+        Find<Button>(d, "AddStudentBtn").Click();
+        Assert.False(Find<Button>(d, "CancelBtn").Visible);
+        Assert.Equal(1, Rows(Find<TreeView>(d, "StudentsList")));
+        Find<Entry>(d, "Description").Text = "Ewa Lis";
+        Action(d, "OK").Click();
+      });
+      Call(mw, "on_AddClass_clicked");
+
+      Assert.Equal(1, Count("classes", "1"));
+      int id = Convert.ToInt32(Scalar("SELECT id FROM classes WHERE token = @0 AND description = @1;", "d", "Ewa Lis"));
+      Assert.Equal(1, Count("students", "class = @0 AND pesel = @1", id, "02270803624"));
+    }
+
+    [Fact]
+    public void AutocompletionKeepsEachTextOnce()
+    {
+      Entry entry = new Entry();
+      Autocompletion.Assign(entry, Field.ClassesDescription);
+      entry.Text = "Maria Wrona";
+      Autocompletion.AddText(entry, Field.ClassesDescription);
+      Autocompletion.AddText(entry, Field.ClassesDescription);
+      Assert.Equal(1, Count("autocompletion", "type = @0 AND text = @1", (int)Field.ClassesDescription, "Maria Wrona"));
+      Assert.Equal(1, entry.Completion.Model.IterNChildren());
+
+      Autocompletion.Init();
+      Entry next = new Entry();
+      Autocompletion.Assign(next, Field.ClassesDescription);
+      Assert.Equal(1, next.Completion.Model.IterNChildren());
+    }
+
+    [Fact]
     public void AClassWithTheSameNumberTokenAndYearIsRefused()
     {
       Class(year, 3, "c");
