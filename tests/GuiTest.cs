@@ -73,10 +73,10 @@ namespace esofokles.Tests
     }
 
     /// <summary>Invokes a protected signal handler as its signal would.</summary>
-    public static void Call(object o, string handler, object args = null)
+    public static void Call(object o, string handler)
     {
       o.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-        .Invoke(o, new object[] { null, args ?? EventArgs.Empty });
+        .Invoke(o, new object[] { null, EventArgs.Empty });
     }
 
     /// <summary>The widget that gui.glade names so, inside a window.</summary>
@@ -220,7 +220,7 @@ namespace esofokles.Tests
     }
 
     /// <summary>Runs SQL on the test's own connection, the values given as parameters @0, @1, ...</summary>
-    public MySqlCommand Command(string sql, object[] values)
+    MySqlCommand Command(string sql, object[] values)
     {
       MySqlCommand cmd = new MySqlCommand(sql, connection);
       for (int i = 0; i < values.Length; i++)
