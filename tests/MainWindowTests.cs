@@ -47,6 +47,26 @@ namespace esofokles.Tests
     }
 
     [Fact]
+    public void TheListFollowsTheRememberedFilterAfterLoggingInAgainAndAfterARestart()
+    {
+      Class(Tools.CurrentSchoolYear(), 2, "a");
+      Class(Tools.CurrentSchoolYear() - 1, 1, "a");
+      MainWindow mw = LoggedIn();
+      Get<CheckButton>(mw, "ShowOnlyCurrentSchoolYear").Active = false;
+      Call(mw, "on_LogoutBtn_clicked");
+      Get<Entry>(mw, "DBPassword").Text = "school";
+      Call(mw, "on_LoginBtn_clicked");
+      Assert.False(Get<CheckButton>(mw, "ShowOnlyCurrentSchoolYear").Active);
+      Assert.Equal(2, Rows(Get<TreeView>(mw, "ClassesList")));
+
+      Call(mw, "on_exit_activate");
+      Settings.Open();
+      MainWindow next = LoggedIn();
+      Assert.False(Get<CheckButton>(next, "ShowOnlyCurrentSchoolYear").Active);
+      Assert.Equal(2, Rows(Get<TreeView>(next, "ClassesList")));
+    }
+
+    [Fact]
     public void LogoutAndExitKeepTheFieldsAndTheFilterButNotThePassword()
     {
       MainWindow mw = LoginPage("school");

@@ -63,6 +63,29 @@ namespace esofokles.Tests
     }
 
     [Fact]
+    public void AddStaysOffAfterEachAddUntilAMarkIsTyped()
+    {
+      int id = Class(year, 1, "a");
+      Subject(id, "Art");
+      Student(id, "Ola", "Adamska");
+      Student(id, "Jan", "Kos");
+      ClassDialog cd = new ClassDialog(null, id);
+      Answer<Dialog>("AddingMarksDialog", d =>
+      {
+        Entry mark = Find<Entry>(d, "Mark");
+        mark.Text = "5";
+        Find<Button>(d, "AddBtn").Click();
+        Assert.False(Find<Button>(d, "AddBtn").Sensitive);
+        mark.Activate();
+        Assert.Equal(1, Rows(Find<TreeView>(d, "Marks")));
+        mark.Text = "4";
+        Assert.True(Find<Button>(d, "AddBtn").Sensitive);
+        Find<Button>(d, "CancelBtn").Click();
+      });
+      Call(cd, "on_AddMarksBtn_clicked");
+    }
+
+    [Fact]
     public void AClassWithNoStudentsSaysSoInMarksAndReports()
     {
       ClassDialog cd = new ClassDialog(null, Class(year, 1, "a"));
@@ -83,17 +106,24 @@ namespace esofokles.Tests
       Call(cd, "on_ReportsBtn_clicked");
     }
 
-    /// <summary>Answers the file chooser in the folder, once it has gone there.</summary>
+    /// <summary>
+    /// Answers the file chooser in the folder, once it has gone there; a folder chooser is shown
+    /// the parent and the folder is selected in it, as a user does before pressing Open.
+    /// </summary>
     static void Choose(string dir)
     {
       Answer<FileChooserDialog>(null, fc =>
       {
-        fc.SetCurrentFolder(dir);
-        for (int i = 0; i < 500 && fc.CurrentFolder != dir; i++)
+        bool folder = fc.Action == FileChooserAction.SelectFolder;
+        string shown = folder ? Path.GetDirectoryName(dir) : dir;
+        fc.SetCurrentFolder(shown);
+        for (int i = 0; i < 500 && fc.CurrentFolder != shown; i++)
         {
           Flush();
           System.Threading.Thread.Sleep(10);
         }
+        if (folder)
+          fc.SelectFilename(dir);
         fc.Respond(ResponseType.Accept);
       });
     }
@@ -105,11 +135,11 @@ namespace esofokles.Tests
       int ola = Student(id, "Ola", "Nowak");
       Student(id, "Ewa", "Adamska");
       Exec("INSERT INTO marks (student, semester, subject, mark, date, description) VALUES (@0, 0, @1, @2, '', ''), " +
-           "(@0, 0, @1, @3, '', ''), (@0, 1, @1, @4, '', ''), (@0, 0, 0, @5, '', '');" +
+           "(@0, 0, @1, @3, '', ''), (@0, 1, @1, @4, '', ''), (@0, 0, 0, @5, '', ''), (@0, 0, @6, @10, '', '');" +
            "INSERT INTO semestermarks (semester, student, subject, mark, description) VALUES (0, @0, @1, 4, ''), " +
-           "(0, @0, @6, -4, @7), (0, @0, 0, 6, '');" +
+           "(0, @0, @6, -4, @7), (0, @0, 0, 6, ''), (1, @0, @6, -4, @11);" +
            "INSERT INTO attendance (student, month, absence, lateness, loabsence) VALUES (@0, 9, 6, 2, 5), (@0, 1, 1, 0, 0), (@0, 3, 9, 9, 9);" +
-           "INSERT INTO remarks (student, positive, text) VALUES (@0, 1, @8), (@0, 0, @9);", ola, physics, "5", "4", "1", "+", art, "Draws <well>", "Helps", "Late");
+           "INSERT INTO remarks (student, positive, text) VALUES (@0, 1, @8), (@0, 0, @9);", ola, physics, "5", "4", "1", "+", art, "Draws <well>", "Helps", "Late", "3", "Paints");
       return id;
     }
 
@@ -117,7 +147,7 @@ namespace esofokles.Tests
     public void ReportForOneStudentListsMarksGradesAttendanceAndRemarks()
     {
       Func<int, string[]> opened = Browser();
-      string dir = Path.Combine(Home, "cards");
+      string dir = Path.Combine(Home, "my cards");
       Directory.CreateDirectory(dir);
       ClassDialog cd = new ClassDialog(null, ReportClass());
       Answer<Dialog>("ReportsDialog", d =>
@@ -141,7 +171,7 @@ namespace esofokles.Tests
       Assert.Contains("<h1>Ola Nowak</h1>", html);
       Assert.Contains("Jan Lis", html);
       Assert.Contains("<tr><td><b>Physics</b></td><td>5, 4</td><td>Good</td><td></td></tr>", html);
-      Assert.Contains("<tr><td><b>Art</b></td><td></td><td></td><td>Draws &lt;well&gt;</td></tr>", html);
+      Assert.Contains("<tr><td><b>Art</b></td><td>3</td><td></td><td>Draws &lt;well&gt;</td></tr>", html);
       Assert.Contains("<tr><td><b>Behaviour</b></td><td>+</td><td>Wzorowe</td><td></td></tr>", html);
       Assert.Contains("Absences: 7</li><li>Latenesses: 2</li><li>Leave of absences: 5</li><li>Unjustified hours: 2</li>", html);
       Assert.Contains("<li>Helps</li>", html);
@@ -176,7 +206,7 @@ namespace esofokles.Tests
       Assert.Equal(new[] { index }, opened(1));
       Assert.Contains("<a href=\"Ewa_Adamska.1.html\">Ewa Adamska</a><br/>\n<a href=\"Ola_Nowak.2.html\">Ola Nowak</a>", File.ReadAllText(index));
       string html = File.ReadAllText(Path.Combine(dir, "Ola_Nowak.2.html"));
-      Assert.Contains("<tr><td><b>Physics</b></td><td>1</td></tr>", html);
+      Assert.Contains("<tr><td><b>Physics</b></td><td>1</td><td></td></tr><tr><td><b>Art</b></td><td></td><td>Paints</td></tr>", html);
       Assert.DoesNotContain("Absences", html);
       Assert.DoesNotContain("Helps", html);
       Assert.True(File.Exists(Path.Combine(dir, "Ewa_Adamska.1.html")));

@@ -138,7 +138,7 @@ namespace esofokles.Engine {
 		}
 		
 		public static void RunWebBrowser(string Url) {
-			Process.Start(GetInternetBrowser(), Url);
+			Process.Start(GetInternetBrowser(), "\"" + Url + "\"");
 		}
 
 		static string GetInternetBrowser() {

@@ -256,13 +256,13 @@ namespace esofokles.GUI
     }
 
     /// <summary>
-    /// Mark, Add and the combo are enabled only while students remain to be marked. Mark.Sensitive
-    /// is set twice with the same value.
+    /// Mark, Add and the combo are enabled only while students remain to be marked, Add only with
+    /// mark text as well. Mark.Sensitive is set twice with the same value.
     /// </summary>
     protected void on_Students_changed(object o, EventArgs args)
     {
       Mark.Sensitive = (Students.Model.IterNChildren() > 0);
-      AddBtn.Sensitive = Students.Model.IterNChildren() > 0;
+      AddBtn.Sensitive = Students.Model.IterNChildren() > 0 && Mark.Text.Length > 0;
       Students.Sensitive = Students.Model.IterNChildren() > 0;
       Mark.Sensitive = Students.Model.IterNChildren() > 0;
     }

@@ -124,13 +124,13 @@ namespace esofokles.GUI
     }
 
     /// <summary>
-    /// Each switch to page 1 reloads with the current-year filter, whatever the checkbox shows.
+    /// Each switch to page 1 reloads with the filter the checkbox shows.
     /// </summary>
     protected void on_MainNotebook_switch_page(object o, SwitchPageArgs args)
     {
       if (MainNotebook.Page == 1)
       {
-        ClassesListReload(true);
+        ClassesListReload(ShowOnlyCurrentSchoolYear.Active);
       }
     }
 

@@ -215,7 +215,7 @@ namespace esofokles.GUI
           {
             // The 1-based position is appended so that two students with the same name get
             // different files; the index link below must build the same name.
-            MakeReport ((int)StudentsList[x], fc.CurrentFolder + FilesPaths.Separator() + 
+            MakeReport ((int)StudentsList[x], fc.Filename + FilesPaths.Separator() + 
                 (ReportStudent.Model.GetValue (iter, 0) as string).Replace (' ', '_') +
                 "." + (x+1) + ".html");
             urlsArray.Add ("<a href=\"" + HtmlEncode ((ReportStudent.Model.GetValue (iter, 0) as string).Replace (' ', '_')) + "."
@@ -225,7 +225,7 @@ namespace esofokles.GUI
           }
           
           // The index is written last and becomes the page opened by Show report.
-          MakeIndex (urlsArray, fc.CurrentFolder + FilesPaths.Separator() + "index.html");
+          MakeIndex (urlsArray, fc.Filename + FilesPaths.Separator() + "index.html");
           
           madereport = true;
         }
@@ -395,6 +395,7 @@ namespace esofokles.GUI
             if( s.Name == (string)dr["subject"] )
             {
               s.SemesterMark = (int)dr["mark"];
+              s.Description = (string)dr["description"];
               // Stored back for the same reason as above: s is a copy of the list element, not a
               // reference to it.
               boCat[a] = s;
@@ -405,9 +406,7 @@ namespace esofokles.GUI
 
           if(!found)
           {
-            // A subject with a semester mark but no ordinary marks still gets a row; its
-            // description comes only from this path, so a subject first created by the marks loop
-            // keeps an empty description.
+            // A subject with a semester mark but no ordinary marks still gets a row.
             s = new Subject ( (string)dr["subject"], "", (int)dr["mark"], (string)dr["description"] );
             boCat.Add (s);
           }
