@@ -68,6 +68,30 @@ namespace esofokles.Tests
       Assert.Equal(1, Count("autocompletion", "type = @0 AND text = @1", (int)Field.StudenstBirthplace, "Kraków"));
     }
 
+    [Fact]
+    public void ANewStudentFollowsTheSavedLatenessSetting()
+    {
+      int id = Class(year, 1, "a");
+      Settings.SetBool("LatenessIsLOA", true);
+      ClassDialog cd = new ClassDialog(null, id);
+      Answer<Dialog>("StudentDialog", d =>
+      {
+        Find<Entry>(d, "Name").Text = "Ola";
+        Find<Entry>(d, "Surname").Text = "Nowak";
+        Find<Entry>(d, "Pesel").Text = "02270803624";
+        Find<Notebook>(d, "MainNotebook").Page = 3;
+        Assert.True(Find<CheckButton>(d, "LatenessIsLOA").Active);
+        Find<ComboBox>(d, "AttendanceMonth").Active = 1;
+        Find<SpinButton>(d, "AttendanceAbsence").Value = 2;
+        Find<SpinButton>(d, "Lateness").Value = 3;
+        Find<SpinButton>(d, "LeaveOfAbsence").Value = 4;
+        Assert.Equal("1", Find<Label>(d, "NotLeaveOfAbsence").Text);
+        Action(d, "OK").Click();
+      });
+      Call(cd, "on_AddStudentBtn_clicked");
+      Assert.Equal(1, Count("attendance", "month = 9 AND absence = 2 AND lateness = 3 AND loabsence = 4"));
+    }
+
     /// <summary>Opens the student from the class dialog, as the Open button does, and answers it.</summary>
     static void Open(int classId, int student, Action<Dialog> answer)
     {
@@ -155,6 +179,28 @@ namespace esofokles.Tests
       Assert.Equal(1, Count("semestermarks", "student = @0 AND semester = 0 AND subject = @1 AND mark = -4 AND description = @2", st, art, "draws well"));
       Assert.Equal(1, Count("semestermarks", "student = @0 AND semester = 0 AND subject = 0 AND mark = 6", st));
       Assert.Equal(1, Count("semestermarks", "student = @0 AND semester = 0 AND subject = @1 AND mark = 4", st, physics));
+    }
+
+    [Fact]
+    public void ASubjectWithoutATermGradeGetsNoDescriptiveTextFromAnother()
+    {
+      int id = Class(year, 1, "a");
+      int art = Subject(id, "Art"), physics = Subject(id, "Physics");
+      int st = Student(id, "Ola", "Nowak", "02270803624");
+      Exec("INSERT INTO semestermarks (semester, student, subject, mark, description) VALUES (@0, @1, @2, -4, @3);",
+           Tools.GetCurrentSemester() - 1, st, art, "draws well");
+      Open(id, st, d =>
+      {
+        Find<Notebook>(d, "MainNotebook").Page = 2;
+        ComboBox subjects = Find<ComboBox>(d, "Subjects");
+        TextView text = Find<TextView>(d, "DescriptiveMarkText");
+        subjects.Active = 1;
+        Assert.Equal("draws well", text.Buffer.Text);
+        subjects.Active = 2;
+        Assert.Equal("", text.Buffer.Text);
+        Action(d, "OK").Click();
+      });
+      Assert.Equal(1, Count("semestermarks", "student = @0 AND subject = @1 AND mark = -1 AND description = ''", st, physics));
     }
 
     [Fact]
@@ -257,6 +303,25 @@ namespace esofokles.Tests
         Action(d, "OK").Click();
       });
       Assert.Equal(0, Count("remarks", "1"));
+    }
+
+    [Fact]
+    public void RemovingARemarkUpdatesTheSummaryCounts()
+    {
+      int id = Class(year, 1, "a");
+      int st = Student(id, "Ola", "Nowak", "02270803624");
+      Exec("INSERT INTO remarks (student, positive, text) VALUES (@0, 1, @1), (@0, 1, @2), (@0, 0, @3), (@0, 0, @4);", st, "a", "b", "c", "d");
+      Open(id, st, d =>
+      {
+        Find<Notebook>(d, "MainNotebook").Page = 4;
+        Select(Find<TreeView>(d, "RemarksList"), 1, "a");
+        AnswerMessage(ResponseType.Yes);
+        Find<Button>(d, "RemarksRemoveBtn").Click();
+        Find<Notebook>(d, "MainNotebook").Page = 0;
+        Assert.Equal("1", Find<Label>(d, "PositiveRemarksCount").Text);
+        Assert.Equal("2", Find<Label>(d, "NegativeRemarksCount").Text);
+        d.Respond(ResponseType.Cancel);
+      });
     }
 
     [Fact]

@@ -306,9 +306,9 @@ namespace esofokles.GUI
 				}
 				reader.Close();
 				ReloadRemarksList();
-				LatenessIsLOA.Active = Settings.GetBool("LatenessIsLOA");
 				SetSensitive();
 			}
+			LatenessIsLOA.Active = Settings.GetBool("LatenessIsLOA");
 
 			Autocompletion.Assign(Name, 
 								  Field.StudentsName);
@@ -845,6 +845,7 @@ namespace esofokles.GUI
 					else
 					{
 						SemesterMark.Active = (int) SemesterMarkEnum.None;
+						DescriptiveMarkText.Buffer.Text = "";
 					}
 					reader.Close();
 				}
@@ -1641,14 +1642,14 @@ namespace esofokles.GUI
 				if (confirmDlg.Run() == (int) ResponseType.Yes)
 				{
 					RemarksButtonsSetSensitive(false);
-					// The row is only removed from the list if the delete query reports success.
+					// The list and the counts are only reloaded if the delete query reports success.
 					// Column 2 holds remarks.id.
 					if (DB.FastQuery(string.Format(
 						"DELETE FROM remarks WHERE id = {0};",
 						(int) store.GetValue(iter, 2)
 						)))
 					{
-						store.Remove(ref iter);
+						ReloadRemarksList();
 					}
 				}
 
