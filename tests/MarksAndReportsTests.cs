@@ -86,6 +86,42 @@ namespace esofokles.Tests
     }
 
     [Fact]
+    public void SaveNeedsASubjectAndStudentsWithTheSameNameGetAMarkEach()
+    {
+      int id = Class(year, 1, "a");
+      int first = Student(id, "Jan", "Kos"), second = Student(id, "Jan", "Kos");
+      ClassDialog cd = new ClassDialog(null, id);
+      Action<Dialog> both = d =>
+      {
+        Find<Entry>(d, "Mark").Text = "5";
+        Find<Button>(d, "AddBtn").Click();
+        Find<Entry>(d, "Mark").Text = "3";
+        Find<Button>(d, "AddBtn").Click();
+      };
+      Answer<Dialog>("AddingMarksDialog", d =>
+      {
+        both(d);
+        Assert.False(Action(d, "Save marks").Sensitive);
+        Select(Find<TreeView>(d, "Marks"), 2, "3");
+        Find<Button>(d, "RemoveBtn").Click();
+        Assert.False(Action(d, "Save marks").Sensitive);
+        Find<Button>(d, "CancelBtn").Click();
+      });
+      Call(cd, "on_AddMarksBtn_clicked");
+
+      Subject(id, "Art");
+      Answer<Dialog>("AddingMarksDialog", d =>
+      {
+        both(d);
+        Action(d, "Save marks").Click();
+        Find<Button>(d, "CloseBtn").Click();
+      });
+      Call(cd, "on_AddMarksBtn_clicked");
+      Assert.Equal(1, Count("marks", "student = @0", first));
+      Assert.Equal(1, Count("marks", "student = @0", second));
+    }
+
+    [Fact]
     public void AClassWithNoStudentsSaysSoInMarksAndReports()
     {
       ClassDialog cd = new ClassDialog(null, Class(year, 1, "a"));

@@ -41,7 +41,8 @@ namespace esofokles.GUI
 
     /// <summary>
     /// Pairs a student's database id with the display name shown in the combo; the name is the only
-    /// key linking a combo row back to its id.
+    /// key linking a combo row back to its id. StudentsList holds the students now in the combo: a
+    /// student leaves it while a mark of theirs is pending and comes back with the combo row.
     /// </summary>
     public struct Student
     {
@@ -95,9 +96,9 @@ namespace esofokles.GUI
       MarkDate = new DateEdit();
       DateVBox.PackStart(MarkDate, true, true, 0);
 
-      // Students are loaded sorted by surname, and each combo entry is "name surname". Two
-      // students with the same full name cannot be told apart later, because lookups match on that
-      // text.
+      // Students are loaded sorted by surname, and each combo entry is "name surname". Lookups
+      // match on that text; two students with the same full name still get a mark each, because a
+      // marked student is taken out of StudentsList.
       IDataReader Data = DB.Query(String.Format("SELECT * FROM students WHERE class = '{0}' ORDER by surname;", ClassID));
       if (Data != null)
       {
@@ -191,8 +192,8 @@ namespace esofokles.GUI
         if (!FirstSemester.Active)
           sem = 1;
 
-        // SubjectsList[Subjects.Active] needs a selected subject; with no subjects in the class,
-        // Active is -1 and the indexer throws.
+        // SubjectsList[Subjects.Active] needs a selected subject; Save stays disabled while the
+        // class has no subject (Active -1).
         Query += String.Format("INSERT INTO marks (student, semester, subject, mark, date, description) VALUES('{0}', '{1}', '{2}', '{3}', '{4}', '{5}');",
                                (int)DataStore.GetValue(Element, 0),
                                sem,
@@ -234,6 +235,7 @@ namespace esofokles.GUI
         if (Marks.Model.GetIterFirst(out Element))
         {
           Students.AppendText((string)(Marks.Model as ListStore).GetValue(Element, 1));
+          StudentsList.Add(new Student((int)(Marks.Model as ListStore).GetValue(Element, 0), (string)(Marks.Model as ListStore).GetValue(Element, 1)));
           (Marks.Model as ListStore).Remove(ref Element);
           if (Students.Model.IterNChildren() > 0)
           {
@@ -315,7 +317,8 @@ namespace esofokles.GUI
           {
             dialog.Focus = SaveMarksBtn;
           }
-          SaveMarksBtn.Sensitive = (Marks.Model.IterNChildren() > 0);
+          SaveMarksBtn.Sensitive = (Marks.Model.IterNChildren() > 0) && (Subjects.Active >= 0);
+          StudentsList.Remove(s);
           break;
         }
       }
@@ -324,7 +327,7 @@ namespace esofokles.GUI
 
     /// <summary>
     /// Returns the selected pending row's student to the end of the combo and drops its mark. Save
-    /// stays enabled only while rows remain.
+    /// stays enabled only while rows remain and a subject is selected.
     /// </summary>
     protected void on_RemoveBtn_clicked(object o, EventArgs args)
     {
@@ -335,13 +338,14 @@ namespace esofokles.GUI
       if (Marks.Selection.GetSelected(out model, out selected))
       {
         Students.AppendText((string)(model as ListStore).GetValue(selected, 1));
+        StudentsList.Add(new Student((int)(model as ListStore).GetValue(selected, 0), (string)(model as ListStore).GetValue(selected, 1)));
         (model as ListStore).Remove(ref selected);
         if (Students.Model.IterNChildren() > 0)
         {
           Students.Active = 0;
         }
         RemoveBtn.Sensitive = false;
-        SaveMarksBtn.Sensitive = (Marks.Model.IterNChildren() > 0);
+        SaveMarksBtn.Sensitive = (Marks.Model.IterNChildren() > 0) && (Subjects.Active >= 0);
       }
     }
   }
