@@ -204,6 +204,27 @@ namespace esofokles.Tests
     }
 
     [Fact]
+    public void AfterTheSubjectsListTheTermGradeStaysWithItsSubject()
+    {
+      int id = Class(year, 1, "a");
+      int physics = Subject(id, "Physics"), polish = Subject(id, "Polish");
+      int st = Student(id, "Ola", "Nowak", "02270803624");
+      Open(id, st, d =>
+      {
+        Find<Notebook>(d, "MainNotebook").Page = 2;
+        Find<ComboBox>(d, "Subjects").Active = 2;
+        Find<ComboBox>(d, "SemesterMark").Active = 6;
+        Subject(id, "Art");
+        Answer<Dialog>("SubjectsListDialog", l => l.Respond(ResponseType.Ok));
+        Find<Button>(d, "SubjectsListBtn").Click();
+        Assert.Equal("Behaviour", Find<ComboBox>(d, "Subjects").ActiveText);
+        Action(d, "OK").Click();
+      });
+      Assert.Equal(1, Count("semestermarks", "student = @0 AND subject = @1 AND mark = 4", st, polish));
+      Assert.Equal(0, Count("semestermarks", "student = @0 AND subject = @1", st, physics));
+    }
+
+    [Fact]
     public void TermGradeComboIndexesAndStoredCodesMapBothWays()
     {
       int id = Class(year, 1, "a");
@@ -306,7 +327,7 @@ namespace esofokles.Tests
     }
 
     [Fact]
-    public void RemovingARemarkUpdatesTheSummaryCounts()
+    public void TheSummaryCountsFollowARemovalAndStartAtZeroForANewStudent()
     {
       int id = Class(year, 1, "a");
       int st = Student(id, "Ola", "Nowak", "02270803624");
@@ -322,6 +343,18 @@ namespace esofokles.Tests
         Assert.Equal("2", Find<Label>(d, "NegativeRemarksCount").Text);
         d.Respond(ResponseType.Cancel);
       });
+      ClassDialog cd = new ClassDialog(null, id);
+      Answer<Dialog>("StudentDialog", d =>
+      {
+        Find<Entry>(d, "Name").Text = "Ewa";
+        Find<Entry>(d, "Surname").Text = "Lis";
+        Find<Entry>(d, "Pesel").Text = "90010112349";
+        Find<Notebook>(d, "MainNotebook").Page = 0;
+        Assert.Equal("0", Find<Label>(d, "PositiveRemarksCount").Text);
+        Assert.Equal("0", Find<Label>(d, "NegativeRemarksCount").Text);
+        Action(d, "OK").Click();
+      });
+      Call(cd, "on_AddStudentBtn_clicked");
     }
 
     [Fact]

@@ -279,6 +279,8 @@ namespace esofokles.GUI
 			{
 				CancelBtn.Show();
 				BoldFieldsMsg.Show();
+				// Finds no remarks, so the shared counters start from zero for the new student.
+				ReloadRemarksList();
 			}
 			else
 			{
@@ -303,8 +305,8 @@ namespace esofokles.GUI
 					Mother.Text = (string)reader["mother"];
 					Info.Buffer.Text = (string)reader["info"];
 					BirthDate.Text = (string)reader["birthdate"];
+					reader.Close();
 				}
-				reader.Close();
 				ReloadRemarksList();
 				SetSensitive();
 			}
@@ -1038,7 +1040,9 @@ namespace esofokles.GUI
 				TreeIter iter;
 
 				// Rebuilds the combo from the subject dialog's store, taking the name from column
-				// 0 and the id from column 2. Behaviour is put back in front as entry 0.
+				// 0 and the id from column 2. Behaviour is put back in front as entry 0. The old
+				// grade was saved above, and its index means nothing in the new list.
+				CurrentSubject = -1;
 				while (Subjects.Model.GetIterFirst(out iter))
 				{
 					Subjects.RemoveText(0);
