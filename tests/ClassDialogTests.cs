@@ -156,6 +156,7 @@ namespace esofokles.Tests
     {
       int a = Class(year, 1, "a", "Jan Lis"), second = Class(year, 2, "a");
       int student = Student(a, "Ola", "Nowak", "02270803628");
+      Marks(student, Subject(a, "Physics"));
       ClassDialog cd = new ClassDialog(null, a);
       Move(cd, student, d =>
       {
@@ -166,6 +167,9 @@ namespace esofokles.Tests
       });
       Assert.Equal(0, Count("students", "id = @0", student));
       Assert.Equal(1, Count("students", "class = @0 AND name = @1 AND surname = @2 AND pesel = @3", second, "Ola", "Nowak", "02270803628"));
+      int moved = Convert.ToInt32(Scalar("SELECT id FROM students WHERE class = @0;", second));
+      foreach (string table in new[] { "marks", "semestermarks", "remarks", "attendance" })
+        Assert.Equal(1, Count(table, "student = @0", moved));
 
       int alone = Class(year - 3, 1, "a");
       int other = Student(alone, "Piotr", "Lis");

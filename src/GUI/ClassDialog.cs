@@ -100,14 +100,15 @@ namespace esofokles.GUI
 					"SELECT * FROM classes WHERE id LIKE '{0}';", ClassID));
 				if (Reader != null)
 				{
-					Reader.Read ();
+					if (Reader.Read ())
+					{
+						ClassNumber.Value = (int)Reader ["number"];
+						Token.Text = (string)Reader ["token"];
+						Description.Text = (string)Reader ["description"];
 
-					ClassNumber.Value = (int)Reader ["number"];
-					Token.Text = (string)Reader ["token"];
-					Description.Text = (string)Reader ["description"];
-
-					SchoolYear.Value = (int)Reader ["year"];
-					SchoolYear2.Value = SchoolYear.Value + 1;
+						SchoolYear.Value = (int)Reader ["year"];
+						SchoolYear2.Value = SchoolYear.Value + 1;
+					}
 
 					Reader.Close ();
 				}
@@ -274,7 +275,10 @@ namespace esofokles.GUI
 					CIDR.Close ();
 				}
 				else
+				{
+					Tools.SetSensitive (dialog, true);
 					return;
+				}
 			}
 			
 			StudentDialog sd = new StudentDialog (dialog, -1, ClassID);
@@ -490,14 +494,18 @@ namespace esofokles.GUI
 					else if (msd.OtherClassesList.GetActiveIter (out tr))
 					{
 						// Copies the student row under a new id into the other class, then deletes
-						// the old row; marks, remarks and attendance rows keep pointing at the old
-						// id.
+						// the old row; marks, term grades, remarks and attendance rows are moved
+						// over to the new id.
 						string s = String.Format (
 							"INSERT INTO students " +
 							"(class, name, surname, pesel, sid, birthdate, birthplace, address, parentsaddress, telephone, father, mother, info) " +
 							"(select '{0}', name, surname, pesel, sid, birthdate, birthplace, address, parentsaddress, telephone, father, mother, info from students where id = '{1}');",
 							SearchClass ((string)msd.OtherClassesList.Model.GetValue (tr, 0)), StudentID);
 						s += String.Format ("DELETE FROM students WHERE id = '{0}';", StudentID);
+						s += String.Format ("UPDATE marks SET student = LAST_INSERT_ID() WHERE student = '{0}';", StudentID);
+						s += String.Format ("UPDATE semestermarks SET student = LAST_INSERT_ID() WHERE student = '{0}';", StudentID);
+						s += String.Format ("UPDATE remarks SET student = LAST_INSERT_ID() WHERE student = '{0}';", StudentID);
+						s += String.Format ("UPDATE attendance SET student = LAST_INSERT_ID() WHERE student = '{0}';", StudentID);
 						
 						DB.FastQuery (s);
 					}

@@ -77,12 +77,12 @@ namespace esofokles.GUI {
             int CurrYear = 0, CurrNumber = 0;
             
             if (cursor != null) {
-                // The result of Read is not checked, so a missing class id makes the field reads
-                // below throw instead of leaving the defaults.
-                cursor.Read();
-                CurrNumber = (int)cursor["number"];
-                CurrToken = (string)cursor["token"];
-                CurrYear = (int)cursor["year"];
+                // A missing class id leaves the defaults, so neither list finds a class.
+                if (cursor.Read()) {
+                    CurrNumber = (int)cursor["number"];
+                    CurrToken = (string)cursor["token"];
+                    CurrYear = (int)cursor["year"];
+                }
                 cursor.Close();
             }
             
