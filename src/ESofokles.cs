@@ -28,7 +28,7 @@ namespace esofokles
                 if (FilesPaths.IsWinSystem())
                 {
                     //Copy all necessary theme dlls, if they are not in the correct place
-                    foreach (string s in System.IO.Directory.GetFiles("theme"))
+                    foreach (string s in System.IO.Directory.GetFiles(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "theme")))
                     {
                         if (Path.GetExtension(s) == ".dll")
                         {

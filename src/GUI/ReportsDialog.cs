@@ -335,7 +335,7 @@ namespace esofokles.GUI
       bool m = false, s_m = false, s_d = false;
       
       dr = DB.Query (String.Format ("SELECT marks.mark,subjects.subject FROM marks,subjects "+
-        "WHERE student = '{0}' AND semester = '{1}' AND subjects.id = marks.subject ORDER BY 'subject';", 
+        "WHERE student = '{0}' AND semester = '{1}' AND subjects.id = marks.subject ORDER BY subjects.subject, marks.id;", 
                     StudentID, Report.Active));
       if(dr != null)
       {
@@ -374,7 +374,7 @@ namespace esofokles.GUI
 
       dr = DB.Query (String.Format ("SELECT semestermarks.mark, semestermarks.description,subjects.subject FROM "+
                 "semestermarks,subjects WHERE student = '{0}' AND semester = '{1}' "+
-                "AND subjects.id = semestermarks.subject ORDER BY 'subject'", StudentID, Report.Active));
+                "AND subjects.id = semestermarks.subject ORDER BY subjects.subject", StudentID, Report.Active));
       if(dr != null)
       {
 

@@ -24,7 +24,6 @@ namespace esofokles.Widgets {
 			Lbl = new Label();
 			Lbl.UseMarkup = true;
 			Lbl.Markup = Title;
-			Lbl.Text = Title;
 			Lbl.Xalign = 0;
 			hbox.PackStart(Lbl, true, true, 0);
 

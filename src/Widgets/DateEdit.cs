@@ -24,6 +24,8 @@ namespace esofokles.Widgets {
 			CalendarWindow.WindowPosition = WindowPosition.Mouse;
 			CalendarWindow.Modal = true;
 			CalendarWindow.FocusOutEvent += new FocusOutEventHandler(on_CalendarWindow_focus_out);
+			// The calendar is a toplevel of its own, so it goes when this widget goes.
+			Destroyed += new EventHandler(on_Destroyed);
 
 			// Calendar
 			Viewport viewport3 = new Viewport();
@@ -91,6 +93,10 @@ namespace esofokles.Widgets {
 			SelectBtn.Active = false;
 		}
 		
+		void on_Destroyed(object o, EventArgs args) {
+			CalendarWindow.Destroy();
+		}
+
 		void on_CalendarWindow_focus_out(object obj, FocusOutEventArgs args) {
 			CalendarWindow.Hide();
 			SelectBtn.Active = false;
