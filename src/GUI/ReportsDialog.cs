@@ -79,14 +79,14 @@ namespace esofokles.GUI
       IDataReader dr;
       // The list is ordered by surname so the combo rows and StudentsList share an index.
       dr = DB.Query (String.Format ("SELECT * FROM students WHERE class = '{0}' ORDER BY surname;", ClassID));
-      bool nostudents = false;
+      bool anystudents = false;
       if(dr != null)
       {
         while(dr.Read())
         {
           ReportStudent.AppendText ((string)dr["name"] + " " + (string)dr["surname"]);
           StudentsList.Add ((int)dr["id"]);
-          nostudents = true;
+          anystudents = true;
         }
         
         TreeIter iter;
@@ -97,7 +97,7 @@ namespace esofokles.GUI
       }
 
       // With no students the dialog switches to the page on page 1 and offers only Close.
-      if(!nostudents)
+      if(!anystudents)
       {
         Pages.Page = 1;
         Tools.SetSensitive (dialog, true);
@@ -163,9 +163,9 @@ namespace esofokles.GUI
       if(ReportOneStudent.Active)
       {
         FileChooserDialog fc = new FileChooserDialog (Catalog.GetString ("Report file"), dialog, FileChooserAction.Save);
-        string FileName = Settings.Get ("ReportsFileDirectory");
-        if(Directory.Exists (FileName))
-          fc.SetCurrentFolder (FileName);
+        string Folder = Settings.Get ("ReportsFileDirectory");
+        if(Directory.Exists (Folder))
+          fc.SetCurrentFolder (Folder);
         fc.AddButton (Gtk.Stock.Cancel, ResponseType.Cancel);
         fc.AddButton (Gtk.Stock.Save, ResponseType.Accept);
         TreeIter iter;
@@ -192,9 +192,9 @@ namespace esofokles.GUI
       else
       {
         FileChooserDialog fc = new FileChooserDialog (Catalog.GetString ("Select reports directory"), dialog, FileChooserAction.SelectFolder);
-        string FileName = Settings.Get ("ReportsDirectory");
-        if(Directory.Exists (FileName))
-          fc.SetCurrentFolder (FileName);
+        string Folder = Settings.Get ("ReportsDirectory");
+        if(Directory.Exists (Folder))
+          fc.SetCurrentFolder (Folder);
         fc.AddButton (Gtk.Stock.Cancel, ResponseType.Cancel);
         fc.AddButton (Gtk.Stock.Open, ResponseType.Accept);
         if(fc.Run() == (int)ResponseType.Accept)
@@ -328,11 +328,11 @@ namespace esofokles.GUI
     {
       IDataReader dr;
       
-      ArrayList boCat = new ArrayList();
+      ArrayList rows = new ArrayList();
       Subject s;
       string out_text = "";
       
-      bool m = false, s_m = false, s_d = false;
+      bool has_marks = false, has_semester_marks = false, has_descriptions = false;
       
       dr = DB.Query (String.Format ("SELECT marks.mark,subjects.subject FROM marks,subjects "+
         "WHERE student = '{0}' AND semester = '{1}' AND subjects.id = marks.subject ORDER BY subjects.subject, marks.id;", 
@@ -342,20 +342,20 @@ namespace esofokles.GUI
 
         while(dr.Read())
         {
-          m = true;
+          has_marks = true;
 
           // all marks of one subject are gathered into one line
           bool found = false;
 
-          for(int a=0; a<boCat.Count; a++)
+          for(int a=0; a<rows.Count; a++)
           {
-            s = (Subject)boCat[a];
+            s = (Subject)rows[a];
             if( s.Name == (string)dr["subject"] )
             {
               s.Marks += ", " + (string)dr["mark"];
               // Subject is a struct, so the copy taken from the list must be stored back or the
               // appended marks are lost.
-              boCat[a] = s;
+              rows[a] = s;
               found = true;
               break;
             }
@@ -365,7 +365,7 @@ namespace esofokles.GUI
           {
             s = new Subject ( (string)dr["subject"], (string)dr["mark"], (int)Mark.NoGrades, "" );
 
-            boCat.Add (s);
+            rows.Add (s);
           }
         }
 
@@ -383,22 +383,22 @@ namespace esofokles.GUI
           // The descriptive column is shown only if some subject is NotClassified, and the
           // semester-mark column only if some mark is neither NotClassified nor Missing.
           if((int)dr["mark"] == (int)Mark.NotClassified)
-            s_d = true;
+            has_descriptions = true;
           else if((int)dr["mark"] != (int)Mark.Missing)
-            s_m = true;
+            has_semester_marks = true;
 
           bool found = false;
 
-          for(int a=0; a<boCat.Count; a++)
+          for(int a=0; a<rows.Count; a++)
           {
-            s = (Subject)boCat[a];
+            s = (Subject)rows[a];
             if( s.Name == (string)dr["subject"] )
             {
               s.SemesterMark = (int)dr["mark"];
               s.Description = (string)dr["description"];
               // Stored back for the same reason as above: s is a copy of the list element, not a
               // reference to it.
-              boCat[a] = s;
+              rows[a] = s;
               found = true;
               break;
             }
@@ -408,14 +408,14 @@ namespace esofokles.GUI
           {
             // A subject with a semester mark but no ordinary marks still gets a row.
             s = new Subject ( (string)dr["subject"], "", (int)dr["mark"], (string)dr["description"] );
-            boCat.Add (s);
+            rows.Add (s);
           }
         }
 
         dr.Close();
       }
 
-      Subject boR = new Subject ( Catalog.GetString ("Behaviour"), "", (int)Mark.NoGrades, "" );
+      Subject behaviour = new Subject ( Catalog.GetString ("Behaviour"), "", (int)Mark.NoGrades, "" );
 
       // Subject id 0 holds behaviour, both for the semester mark here and for the ordinary marks
       // below.
@@ -425,38 +425,38 @@ namespace esofokles.GUI
       {
         if(dr.Read())
         {
-          boR.SemesterMark = (int)dr["mark"];
-          s_m = true;
+          behaviour.SemesterMark = (int)dr["mark"];
+          has_semester_marks = true;
         }
         dr.Close();
       }
 
       dr = DB.Query (String.Format ("SELECT mark FROM marks WHERE student = '{0}' AND semester = '{1}' AND subject = '0'", StudentID, Report.Active));
 
-      int bo = 0;
+      int behaviour_count = 0;
 
       if(dr != null)
       {
         while(dr.Read())
         {
           // The first mark is written without a leading separator, so three marks read "a, b, c".
-          if(bo == 0) {
-            boR.Marks = boR.Marks + (string)dr["mark"];
+          if(behaviour_count == 0) {
+            behaviour.Marks = behaviour.Marks + (string)dr["mark"];
           }
           else
-            boR.Marks = boR.Marks + ", " + (string)dr["mark"];
-          bo++;
+            behaviour.Marks = behaviour.Marks + ", " + (string)dr["mark"];
+          behaviour_count++;
         }
 
-        m = m || ( bo > 0 );
+        has_marks = has_marks || ( behaviour_count > 0 );
 
          dr.Close();
       }
 
       // Behaviour is always added last, so it ends the table after the subjects.
-      boCat.Add (boR);
+      rows.Add (behaviour);
 
-      foreach(Subject su in boCat)
+      foreach(Subject su in rows)
       {
         string SMark = "";
 
@@ -492,17 +492,17 @@ namespace esofokles.GUI
 
         // Each column is emitted for every row or for none, so the header and body cells stay
         // aligned.
-        if(m)
+        if(has_marks)
           CatMark = "<td>"+HtmlEncode (su.Marks)+"</td>";
 
         string SemMark = "";
 
-        if(s_m)
+        if(has_semester_marks)
           SemMark = "<td>"+SMark+"</td>";
 
         string SemDesc = "";
 
-        if(s_d)
+        if(has_descriptions)
           SemDesc = "<td>"+HtmlEncode (su.Description)+"</td>";
 
         out_text += String.Format ("<tr><td><b>{0}</b></td>{1}{2}{3}</tr>",HtmlEncode (su.Name), CatMark, SemMark, SemDesc);
@@ -510,18 +510,18 @@ namespace esofokles.GUI
 
       // If the student has no marks of any kind, the whole section including its heading is left
       // out rather than showing an empty table.
-      if(m || s_m || s_d)
+      if(has_marks || has_semester_marks || has_descriptions)
       {
         string MarksStr = "";
-        if(m)
+        if(has_marks)
           MarksStr = "<td><b>" + Catalog.GetString ("Marks") + "</b></td>";
 
         string SemesterMarkStr = "";
-        if(s_m)
+        if(has_semester_marks)
           SemesterMarkStr = "<td><b>" + Catalog.GetString ("Semester mark") + "</b></td>";
 
         string DescriptiveMarkStr = "";
-        if(s_d)
+        if(has_descriptions)
           DescriptiveMarkStr = "<td><b>" + Catalog.GetString ("Descriptive mark") + "</b></td>";
 
         return  "<h2>" + Catalog.GetString ("Marks") + "</h2>" +
@@ -558,7 +558,7 @@ namespace esofokles.GUI
         d_r = DB.Query (String.Format ("SELECT * FROM attendance WHERE student = '{0}' {1};", StudentID, query));
 
         int absence = 0, lateness = 0, loabsence = 0, unjust = 0;
-        bool exit_b = false;
+        bool has_attendance = false;
 
         if (d_r != null)
         {
@@ -571,13 +571,13 @@ namespace esofokles.GUI
             // absences minus all leaves of absence for the period, e.g. 10 absences and 4 leaves
             // give 6 unjustified hours.
             unjust = absence - loabsence;
-            exit_b = true;
+            has_attendance = true;
           }
 
           d_r.Close();
         }
 
-        if(exit_b == true)
+        if(has_attendance == true)
           return String.Format (
                   "<h2>" + Catalog.GetString ("Attendance") + "</h2>" +
                   "<ul><li>" + Catalog.GetString ("Absences") + ": {0}</li>" +
@@ -601,7 +601,7 @@ namespace esofokles.GUI
         IDataReader dr;
         dr = DB.Query(String.Format("SELECT * FROM remarks WHERE student = '{0}';", StudentID));
 
-        string awesome_remarks = "";
+        string positive_remarks = "";
         string negative_remarks = "";
         string out_r = "";
 
@@ -611,7 +611,7 @@ namespace esofokles.GUI
           {
             // A value of 1 marks a positive remark; any other value is treated as negative.
             if((int)dr["positive"] == 1)
-              awesome_remarks += "<li>" + HtmlEncode ((string)dr["text"]) + "</li>";
+              positive_remarks += "<li>" + HtmlEncode ((string)dr["text"]) + "</li>";
             else
               negative_remarks += "<li>" + HtmlEncode ((string)dr["text"]) + "</li>";
           }
@@ -619,8 +619,8 @@ namespace esofokles.GUI
           dr.Close();
         }
 
-        if(awesome_remarks != "")
-          out_r += "<h2>" + Catalog.GetString ("Positive remarks") + "</h2><ul>\n" + awesome_remarks + "</ul>";
+        if(positive_remarks != "")
+          out_r += "<h2>" + Catalog.GetString ("Positive remarks") + "</h2><ul>\n" + positive_remarks + "</ul>";
         if(negative_remarks != "")
           out_r += "<h2>" + Catalog.GetString ("Negative remarks") + "</h2><ul>\n" + negative_remarks + "</ul>";
 
