@@ -240,15 +240,13 @@ namespace esofokles.GUI {
             TreeModel model;
             TreeIter iter;
             if (PreviousSchoolYear.Selection.GetSelected(out model, out iter)) {
-                // The local names are swapped here (cur is the previous-year store), but the
-                // direction is still left to right.
-                ListStore cur = (ListStore)PreviousSchoolYear.Model;
-                ListStore pre = (ListStore)CurrentSchoolYear.Model;
+                ListStore pre = (ListStore)PreviousSchoolYear.Model;
+                ListStore cur = (ListStore)CurrentSchoolYear.Model;
 
                 // The row is appended to the target before it is removed from the source, because
                 // Remove invalidates iter.
-                pre.AppendValues(cur.GetValue(iter, 0), cur.GetValue(iter, 1));
-                cur.Remove(ref iter);
+                cur.AppendValues(pre.GetValue(iter, 0), pre.GetValue(iter, 1));
+                pre.Remove(ref iter);
                 
                 // Removing the row leaves nothing selected, so the arrow is disabled until a new
                 // selection is made.

@@ -300,7 +300,7 @@ namespace esofokles.GUI
       {
         Data = DB.Query("SELECT * FROM classes;");
       }
-      string ClassColumn = "";
+      string YearColumn = "";
 
       if (Data != null)
       {
@@ -310,11 +310,11 @@ namespace esofokles.GUI
           // Tools.CurrentSchoolYear() is called once per row, so one reload can show different
           // years in bold if the result changes mid-loop.
           if ((int)Data["year"] == Tools.CurrentSchoolYear())
-            ClassColumn = "<b>" + Tools.SchoolYear((int)Data["year"]) + "</b>";
+            YearColumn = "<b>" + Tools.SchoolYear((int)Data["year"]) + "</b>";
           else
-            ClassColumn = Tools.SchoolYear((int)Data["year"]);
+            YearColumn = Tools.SchoolYear((int)Data["year"]);
           Classes.AppendValues(
-            ClassColumn,
+            YearColumn,
             (int)Data["number"],
             (string)Data["token"],
             (string)Data["description"],

@@ -28,7 +28,7 @@ namespace esofokles.Widgets {
 			Destroyed += new EventHandler(on_Destroyed);
 
 			// Calendar
-			Viewport viewport3 = new Viewport();
+			Viewport viewport = new Viewport();
 
 			VBox vbox = new VBox();
 			vbox.Spacing = 3;
@@ -39,22 +39,22 @@ namespace esofokles.Widgets {
 			Calendar.DaySelectedDoubleClick += new EventHandler(on_Calendar_day_selected_double_clicked);
 			vbox.Add(Calendar);
 
-			HButtonBox hbuttonbox2 = new HButtonBox();
-			hbuttonbox2.BorderWidth = 6;
-			hbuttonbox2.Spacing = 6;
-			vbox.Add(hbuttonbox2);
+			HButtonBox buttonbox = new HButtonBox();
+			buttonbox.BorderWidth = 6;
+			buttonbox.Spacing = 6;
+			vbox.Add(buttonbox);
 
 			Button Ok = new Button("OK");
 			Ok.Clicked += new EventHandler(on_OkBtn_clicked);
-			hbuttonbox2.Add(Ok);
+			buttonbox.Add(Ok);
 
 			Button Cancel = new Button("Anuluj");
 			Cancel.Clicked += new EventHandler(on_CancelBtn_clicked);
-			hbuttonbox2.Add(Cancel);
+			buttonbox.Add(Cancel);
 
-			viewport3.Add(vbox);
-			viewport3.ShowAll();
-			CalendarWindow.Add(viewport3);
+			viewport.Add(vbox);
+			viewport.ShowAll();
+			CalendarWindow.Add(viewport);
 
 			// Date
 			DateEntry = new Entry();
