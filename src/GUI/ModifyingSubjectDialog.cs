@@ -137,9 +137,9 @@ namespace esofokles.GUI
                 }
             }
 		        
-            // Response -5 is Gtk.ResponseType.Ok; callers read the fields after this and treat it
-            // as confirmed. Every other return leaves the dialog open.
-            dialog.Respond(-5);
+            // Callers read the fields after this response and treat it as confirmed. Every other
+            // return leaves the dialog open.
+            dialog.Respond(ResponseType.Ok);
 
         }
         		

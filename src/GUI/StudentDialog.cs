@@ -377,7 +377,7 @@ namespace esofokles.GUI
 					if (reader.Read())
 					{
 						Tools.SetSensitive(dialog, false);
-						MainNotebook.Page = 1;
+						MainNotebook.Page = (int) MainNotebookEnum.PersonalData;
 						MessageDialog dlg = new MessageDialog(dialog, 
 							DialogFlags.DestroyWithParent,
 							MessageType.Error, ButtonsType.Close,
@@ -416,7 +416,7 @@ namespace esofokles.GUI
 					if (reader.Read())
 					{
 						Tools.SetSensitive(dialog, false);
-						MainNotebook.Page = 1;
+						MainNotebook.Page = (int) MainNotebookEnum.PersonalData;
 						MessageDialog dlg = new MessageDialog(dialog, 
 							DialogFlags.DestroyWithParent,
 							MessageType.Error, ButtonsType.Close,
@@ -434,7 +434,7 @@ namespace esofokles.GUI
 			Autocompletion.AddText(Name, Field.StudentsName);
 			Autocompletion.AddText(BirthPlace, Field.StudenstBirthplace);
 
-			dialog.Respond((int) ResponseType.Ok);
+			dialog.Respond(ResponseType.Ok);
 		}
 		/// <summary>
 		/// Every tab except personal data needs a valid student row. Leaving that tab checks the
@@ -818,19 +818,19 @@ namespace esofokles.GUI
 					{
 						// Stored codes: -1 none, -2 discharged, -3 ungraded, -4 descriptive, and 1
 						// to 6 a normal grade. Any other value is shown as none.
-						if ((int) reader["mark"] == -1)
+						if ((int) reader["mark"] == (int) Engine.Mark.Missing)
 						{
 							SemesterMark.Active = (int) SemesterMarkEnum.None;
 						}
-						else if ((int) reader["mark"] == -2)
+						else if ((int) reader["mark"] == (int) Engine.Mark.Discharged)
 						{
 							SemesterMark.Active = (int) SemesterMarkEnum.Discharged;
 						}
-						else if ((int) reader["mark"] == -3)
+						else if ((int) reader["mark"] == (int) Engine.Mark.NoGrades)
 						{
 							SemesterMark.Active = (int) SemesterMarkEnum.Ungraded;
 						}
-						else if ((int) reader["mark"] == -4)
+						else if ((int) reader["mark"] == (int) Engine.Mark.NotClassified)
 						{
 							SemesterMark.Active = (int) SemesterMarkEnum.DescriptiveMark;
 						}
@@ -862,19 +862,19 @@ namespace esofokles.GUI
 		{
 			if (SemesterMark.Active == (int) SemesterMarkEnum.None)
 			{
-				return -1;
+				return (int) Engine.Mark.Missing;
 			}
 			else if (SemesterMark.Active == (int) SemesterMarkEnum.Discharged)
 			{
-				return -2;
+				return (int) Engine.Mark.Discharged;
 			}
 			else if (SemesterMark.Active == (int) SemesterMarkEnum.Ungraded)
 			{
-				return -3;
+				return (int) Engine.Mark.NoGrades;
 			}
 			else if (SemesterMark.Active == (int) SemesterMarkEnum.DescriptiveMark)
 			{
-				return -4;
+				return (int) Engine.Mark.NotClassified;
 			}
 			else
 			{

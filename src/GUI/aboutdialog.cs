@@ -30,8 +30,7 @@ namespace esofokles.GUI {
 			
 			Icons.AssignImage(Icons.MELROZO, "MELROZO_logo", xml);
 
-			string list = "about.png";
-			Icons.AssignImage(list, "AboutImg", xml);
+			Icons.AssignImage(Icons.ABOUT_HEAD, "AboutImg", xml);
 			
 			Colors.Modify(Colors.BG, "Bg", xml);
 		}
