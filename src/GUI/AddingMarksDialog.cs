@@ -178,7 +178,7 @@ namespace esofokles.GUI
       CloseBtn.Show();
       AddNewMarksBtn.Show();
 
-      ListStore DataStore = (ListStore)(Marks.Model as ListStore);
+      ListStore DataStore = (ListStore)Marks.Model;
       TreeIter Element = TreeIter.Zero;
       string Query = "";
       bool ret = DataStore.GetIterFirst(out Element);
@@ -259,11 +259,10 @@ namespace esofokles.GUI
 
     /// <summary>
     /// Mark, Add and the combo are enabled only while students remain to be marked, Add only with
-    /// mark text as well. Mark.Sensitive is set twice with the same value.
+    /// mark text as well.
     /// </summary>
     protected void on_Students_changed(object o, EventArgs args)
     {
-      Mark.Sensitive = (Students.Model.IterNChildren() > 0);
       AddBtn.Sensitive = Students.Model.IterNChildren() > 0 && Mark.Text.Length > 0;
       Students.Sensitive = Students.Model.IterNChildren() > 0;
       Mark.Sensitive = Students.Model.IterNChildren() > 0;

@@ -654,14 +654,7 @@ namespace esofokles.GUI
 			// class as well.
 			if (Token.Text != "")
 			{
-				if (ClassID == -1)
-				{
-					OkBtn.Sensitive = true;
-				}
-				else
-				{
-					OkBtn.Sensitive = true;
-				}
+				OkBtn.Sensitive = true;
 				
 				StudentsFrame.Sensitive = true;
 				
@@ -671,14 +664,7 @@ namespace esofokles.GUI
 			}
 			else
 			{
-				if (ClassID == -1)
-				{
-					OkBtn.Sensitive = false;
-				}
-				else
-				{
-					OkBtn.Sensitive = false;
-				}
+				OkBtn.Sensitive = false;
 				
 				StudentsFrame.Sensitive = false;
 				ClassFrame.Sensitive = false;

@@ -63,7 +63,6 @@ namespace esofokles.GUI {
             Icons.AssignImage(Icons.MOVE_STUDENT_HEAD, "Icon", gui);
             Icons.AssignImage(Icons.MOVE_STUDENT_BUTTON, "MoveBtnImg", gui);
             Icons.AssignImage(Icons.CANCEL_BUTTON, "CancelBtnImg", gui);
-            Icons.AssignImage(Icons.CANCEL_BUTTON, "CancelBtnImg", gui);
             
             // Colors
             Colors.Modify(Colors.HEAD, "Bg", gui);
@@ -95,7 +94,7 @@ namespace esofokles.GUI {
                         if ((string)cursor["token"] != CurrToken)
                             ClassesList.AppendText(String.Format("{0} {1}", cursor["number"], cursor["token"]));
                     } else
-                        OtherClassesList.AppendText(String.Format("{0} {1}", (int)cursor["number"], (string)cursor["token"]));
+                        OtherClassesList.AppendText(String.Format("{0} {1}", cursor["number"], cursor["token"]));
                 }
 
                 cursor.Close();
